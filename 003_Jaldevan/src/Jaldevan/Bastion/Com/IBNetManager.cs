@@ -1,0 +1,16 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+
+namespace Jaldevan.Bastion.Com
+{
+    [ComImport]
+    [Guid("43FC3F7C-FD59-41A9-B4A1-91CE847267F8")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    [TypeIdentifier]
+    public interface IBNetManager
+    {
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+        void BroadcastMessage([In] [MarshalAs(UnmanagedType.BStr)] string aMessage, [In] [MarshalAs(UnmanagedType.I4)] int aDriverId, [In] [MarshalAs(UnmanagedType.I4)] int aId, [In] bool aEcho);
+    }
+}
