@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using System.Timers;
 using System.Xml.Linq;
 using BastionCommonConst;
-using BastionCommonConst.db;
 using TelnoLio.Bastion.Utils;
 using TelnoLio.Drivers.BaseDrv;
 using Jaldevan.Bastion.Com;

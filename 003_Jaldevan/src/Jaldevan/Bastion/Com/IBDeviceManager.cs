@@ -25,5 +25,9 @@ namespace Jaldevan.Bastion.Com
             [return: MarshalAs(UnmanagedType.IUnknown)]
             get;
         }
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+        [return: MarshalAs(UnmanagedType.IUnknown)]
+        object LogicDeviceListByDriverID([In] [MarshalAs(UnmanagedType.I4)] int aDriverID);
     }
 }

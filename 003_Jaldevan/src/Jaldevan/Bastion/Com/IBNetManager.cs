@@ -12,5 +12,8 @@ namespace Jaldevan.Bastion.Com
     {
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         void BroadcastMessage([In] [MarshalAs(UnmanagedType.BStr)] string aMessage, [In] [MarshalAs(UnmanagedType.I4)] int aDriverId, [In] [MarshalAs(UnmanagedType.I4)] int aId, [In] bool aEcho);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+        void SendMessage([In] [MarshalAs(UnmanagedType.BStr)] string aMessage, [In] [MarshalAs(UnmanagedType.I4)] int aSocket, [In] [MarshalAs(UnmanagedType.I4)] int aDriverId, [In] [MarshalAs(UnmanagedType.I4)] int aId);
     }
 }

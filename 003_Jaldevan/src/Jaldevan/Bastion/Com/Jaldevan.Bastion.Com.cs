@@ -18,6 +18,8 @@ namespace Jaldevan.Bastion.Com
         IBNetManager NetManager { [MethodImpl(MethodImplOptions.InternalCall)][return: System.Runtime.InteropServices.MarshalAs(UnmanagedType.Interface)]get; }
         [DispId(102)]
         IBLicenseManager LicenseManager { [MethodImpl(MethodImplOptions.InternalCall)][return: System.Runtime.InteropServices.MarshalAs(UnmanagedType.Interface)]get; }
+        [DispId(103)]
+        IBDBManager DBManager { [MethodImpl(MethodImplOptions.InternalCall)][return: System.Runtime.InteropServices.MarshalAs(UnmanagedType.Interface)]get; }
     }
 
 }
