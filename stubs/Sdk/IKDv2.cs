@@ -18,6 +18,7 @@ namespace TelnoLio.Bastion.IKDv2
     public interface IBSpecificParams
     {
         string ReadStr(string AName, string ADefault);
+        void WriteStr(string AName, string AValue);
     }
 
     /// <summary>Ядро, версия 2</summary>
@@ -52,6 +53,15 @@ namespace TelnoLio.Bastion.IKDv2
     public interface IBDeviceManager2
     {
         IBUnknownList CloneLogicDevices(IBUnknownList ADevices, Devices.CloneFlags AFlags);
+
+        /// <summary>Новое устройство под родителем, как клон: в дерево ядра попадает при SaveLogicDevice</summary>
+        IBSubDevice CreateLogicDevice(IBSubDevice AParent, int ADevType);
+
+        /// <summary>Запись клона (нового или изменённого) в дерево ядра: имя, адрес, тип, родитель, параметры</summary>
+        void SaveLogicDevice(IBSubDevice ADevice);
+
+        /// <summary>Удаление устройства из дерева ядра вместе с дочерними</summary>
+        void DeleteLogicDevice(IBSubDevice ADevice);
     }
 }
 
