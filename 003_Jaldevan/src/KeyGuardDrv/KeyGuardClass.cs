@@ -60,6 +60,15 @@ namespace KeyGuardDrv
 
         public override void DrvWindows(int AAction)
         {
+            switch (AAction)
+            {
+                case 1: // Конфигурация драйвера
+                    var template = new System.Xml.XmlDocument();
+                    template.Load(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(KeyGuardClass).Assembly.Location), "KeyGuardTemplate.xml"));
+                    using (var form = new DriverConfig.ConfigForm(Core as IBCore, DRIVERID, template, new KeyGuardConfigExt.TConfigParse()))
+                        form.ShowDialog();
+                    break;
+            }
         }
 
         public override string GetHelpFileName()
