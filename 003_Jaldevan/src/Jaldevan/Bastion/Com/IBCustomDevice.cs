@@ -7,7 +7,6 @@ namespace Jaldevan.Bastion.Com
     [ComImport]
     [Guid("313959D9-23EF-473B-A874-7AD3F992FEF5")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [TypeIdentifier]
     public interface IBCustomDevice
     {
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]

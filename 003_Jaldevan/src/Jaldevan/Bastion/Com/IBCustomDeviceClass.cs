@@ -7,7 +7,6 @@ namespace Jaldevan.Bastion.Com
     [ComImport]
     [Guid("43816960-021A-4891-A497-04FDC415F85E")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [TypeIdentifier]
     public interface IBCustomDeviceClass
     {
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]

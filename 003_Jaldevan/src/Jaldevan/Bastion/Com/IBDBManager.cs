@@ -7,7 +7,6 @@ namespace Jaldevan.Bastion.Com
     [ComImport]
     [Guid("0D4E6B21-9F3A-4C58-8E17-6A2B5C9D3E40")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [TypeIdentifier]
     public interface IBDBManager
     {
         [DispId(101)]

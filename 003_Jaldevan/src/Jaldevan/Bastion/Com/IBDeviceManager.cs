@@ -7,7 +7,6 @@ namespace Jaldevan.Bastion.Com
     [ComImport]
     [Guid("E75EE7D2-1328-41DA-8572-9B6F35B35B73")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [TypeIdentifier]
     public interface IBDeviceManager
     {
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]

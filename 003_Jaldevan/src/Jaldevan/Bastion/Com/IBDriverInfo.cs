@@ -7,7 +7,6 @@ namespace Jaldevan.Bastion.Com
     [ComImport]
     [Guid("F0BE8550-7CEA-437D-A0AD-E2ACE4E8A615")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [TypeIdentifier]
     public interface IBDriverInfo
     {
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]

@@ -7,7 +7,6 @@ namespace Jaldevan.Bastion.Com
     [ComImport]
     [Guid("6684A4FB-F186-4780-A1E0-F10B0943C58B")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [TypeIdentifier]
     public interface IBMsgRecord
     {
         [DispId(115)]

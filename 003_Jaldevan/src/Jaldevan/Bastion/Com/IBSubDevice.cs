@@ -7,7 +7,6 @@ namespace Jaldevan.Bastion.Com
     [ComImport]
     [Guid("8B2A1F43-5C6D-4E7F-9A01-2B3C4D5E6F71")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [TypeIdentifier]
     public interface IBSubDevice
     {
         [DispId(101)]

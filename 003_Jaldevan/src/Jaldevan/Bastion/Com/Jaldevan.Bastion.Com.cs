@@ -7,7 +7,6 @@ namespace Jaldevan.Bastion.Com
 {
     [System.Runtime.InteropServices.ComImport, System.Runtime.InteropServices.Guid("6e96690b-58d6-4188-8d95-00144fe7178f")]
     [System.Runtime.InteropServices.InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [TypeIdentifier()]
     public interface IBCore
     {
         [DispId(109)]
