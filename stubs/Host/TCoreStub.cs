@@ -30,6 +30,7 @@ namespace BastionHost
         private readonly Dictionary<int, THWGroupInfo> FHWGroups = new Dictionary<int, THWGroupInfo>();
         private readonly BlockingCollection<Tuple<string, int>> FNetQueue = new BlockingCollection<Tuple<string, int>>();
         private int FNetPending;
+        private int FNextSDN;
 
         public TCoreStub(string ATreeFile, string APersonsFile, TextWriter AOutput)
         {
@@ -141,6 +142,67 @@ namespace BastionHost
             foreach (TSubDeviceStub LChild in (IEnumerable<object>)ASource.Childs)
                 Clone(LChild, LCopy);
             return LCopy;
+        }
+
+        /// <summary>
+        /// Новое устройство под клоном родителя, со свободным SDN; в дереве ядра его ещё нет
+        /// </summary>
+        public IBSubDevice CreateLogicDevice(IBSubDevice AParent, int ADevType)
+        {
+            var LParent = (TSubDeviceStub)AParent;
+            if (FNextSDN == 0)
+                FNextSDN = AllDevices().Select(x => x.SDN).DefaultIfEmpty(0).Max() + 1;
+            var LDevice = new TSubDeviceStub(Output)
+            {
+                SDN = FNextSDN++, DevType = ADevType, DeviceNo = LParent?.DeviceNo ?? 0, Socket = LParent?.Socket ?? 0,
+                DRIVERID = LParent?.DRIVERID ?? 0, Name = ""
+            };
+            LDevice.ParentDevice = LParent;
+            return LDevice;
+        }
+
+        /// <summary>
+        /// Запись клона в дерево ядра: устройство с тем же SDN получает имя, адрес, тип, родителя и параметры клона;
+        /// если его нет - создаётся под родителем с SDN родителя клона
+        /// </summary>
+        public void SaveLogicDevice(IBSubDevice ADevice)
+        {
+            var LClone = (TSubDeviceStub)ADevice;
+            var LDevice = AllDevices().FirstOrDefault(x => x.SDN == LClone.SDN);
+            var LParent = LClone.Parent == null ? null : AllDevices().FirstOrDefault(x => x.SDN == LClone.Parent.SDN);
+            var LIsNew = LDevice == null;
+            if (LIsNew)
+            {
+                LDevice = new TSubDeviceStub(Output) { SDN = LClone.SDN, DeviceNo = LClone.DeviceNo, Socket = LClone.Socket, DRIVERID = LClone.DRIVERID };
+                LDevice.ParentDevice = LParent;
+                if (LParent == null)
+                    Roots.Add(LDevice);
+            }
+            else if (LParent != null && LDevice.Parent != LParent)
+                LDevice.ParentDevice = LParent;
+            LDevice.Name = LClone.Name;
+            LDevice.Address = LClone.Address;
+            LDevice.DevType = LClone.DevType;
+            LDevice.Params.Clear();
+            foreach (var LParam in LClone.Params)
+                LDevice.Params[LParam.Key] = LParam.Value;
+            Output.WriteLine("{0} [{1}] {2} тип={3} адрес={4} родитель={5}", LIsNew ? "СОЗДАНО" : "ЗАПИСАНО", LDevice.SDN, LDevice.Name,
+                LDevice.DevType, LDevice.Address, LDevice.Parent?.SDN);
+        }
+
+        /// <summary>
+        /// Удаление устройства с тем же SDN из дерева ядра вместе с дочерними
+        /// </summary>
+        public void DeleteLogicDevice(IBSubDevice ADevice)
+        {
+            var LDevice = AllDevices().FirstOrDefault(x => x.SDN == ADevice.SDN);
+            if (LDevice == null)
+                return;
+            if (LDevice.Parent != null)
+                LDevice.ParentDevice = null;
+            else
+                Roots.Remove(LDevice);
+            Output.WriteLine("УДАЛЕНО [{0}] {1}", LDevice.SDN, LDevice.Name);
         }
         #endregion
 

@@ -63,6 +63,11 @@ namespace BastionHost
             return Params.TryGetValue(AName, out LValue) ? LValue : ADefault;
         }
 
+        public void WriteStr(string AName, string AValue)
+        {
+            Params[AName] = AValue;
+        }
+
         /// <summary>
         /// Само устройство и все вложенные
         /// </summary>
