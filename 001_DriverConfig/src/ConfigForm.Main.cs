@@ -471,6 +471,10 @@ namespace DriverConfig
 
         private void TreeMenu_Opening(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            // Меню открывается раньше NodeMouseClick: выбираем вершину под мышью здесь
+            var LNode = TreeView.GetNodeAt(TreeView.PointToClient(Cursor.Position));
+            if (LNode != null && LNode != TreeView.SelectedNode)
+                TreeView.SelectedNode = LNode;
             BuildTreeMenu();
             e.Cancel = TreeMenu.Items.Count == 0;
         }
@@ -634,8 +638,6 @@ namespace DriverConfig
                 ADevice.BSubDevice.Name = ADevice.Name;
                 ADevice.BSubDevice.Address = ADevice.Addr;
                 ADevice.BSubDevice.DevType = ADevice.DevType;
-                if (ADevice.Parent != null)
-                    ADevice.BSubDevice.ParentDevice = ADevice.Parent.BSubDevice;
                 var LParams = ADevice.BSubDevice.SpecificParams as IBSpecificParams;
                 foreach (var LParam in ADevice.Params)
                 {
