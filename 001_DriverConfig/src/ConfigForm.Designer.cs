@@ -229,6 +229,8 @@ namespace DriverConfig
             // GroupAvailableListBox
             // 
             this.GroupAvailableListBox.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.GroupAvailableListBox.FormattingEnabled = true;
+            this.GroupAvailableListBox.Format += new System.Windows.Forms.ListControlConvertEventHandler(this.GroupListBox_Format);
             this.GroupAvailableListBox.IntegralHeight = false;
             this.GroupAvailableListBox.Name = "GroupAvailableListBox";
             this.GroupAvailableListBox.SelectionMode = System.Windows.Forms.SelectionMode.MultiExtended;
@@ -265,6 +267,8 @@ namespace DriverConfig
             // GroupSelectedListBox
             // 
             this.GroupSelectedListBox.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.GroupSelectedListBox.FormattingEnabled = true;
+            this.GroupSelectedListBox.Format += new System.Windows.Forms.ListControlConvertEventHandler(this.GroupListBox_Format);
             this.GroupSelectedListBox.IntegralHeight = false;
             this.GroupSelectedListBox.Name = "GroupSelectedListBox";
             this.GroupSelectedListBox.SelectionMode = System.Windows.Forms.SelectionMode.MultiExtended;

@@ -415,6 +415,19 @@ namespace DriverConfig
             }
         }
 
+        /// <summary>
+        /// Устройство в списках группы: имя и ближайший родитель, который не вершина по умолчанию
+        /// </summary>
+        private void GroupListBox_Format(object sender, ListControlConvertEventArgs e)
+        {
+            if (!(e.ListItem is TDeviceNodeData LDevice))
+                return;
+            var LOwner = LDevice.Parent;
+            while (LOwner != null && LOwner.ParsedElement.IsDefaultNode)
+                LOwner = LOwner.Parent;
+            e.Value = LOwner != null && LOwner.Parent != null ? $"{LDevice.Name} ({LOwner.Name})" : LDevice.Name;
+        }
+
         private void GroupAddButton_Click(object sender, EventArgs e)
         {
             var LDevice = SelectedDevice;
