@@ -64,7 +64,7 @@ namespace KeyGuardDrv
             {
                 case 1: // Конфигурация драйвера
                     var template = new System.Xml.XmlDocument();
-                    template.Load(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(KeyGuardClass).Assembly.Location), "KeyGuardTemplate.xml"));
+                    template.Load(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(new System.Uri(typeof(KeyGuardClass).Assembly.CodeBase).LocalPath), "KeyGuardTemplate.xml"));
                     using (var form = new DriverConfig.ConfigForm(Core as IBCore, DRIVERID, template, new KeyGuardConfigExt.TConfigParse()))
                         form.ShowDialog();
                     break;
