@@ -9,6 +9,9 @@ using KeyGuardConfigExt;
 using KeyGuardDrv;
 using TelnoLio.Bastion.IKDv2;
 
+// Окна Windows Forms под Mono нельзя создавать из нескольких потоков сразу (падает libgdiplus/fontconfig)
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace KeyGuard.Tests.Config
 {
     /// <summary>
