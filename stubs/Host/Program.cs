@@ -24,15 +24,17 @@ namespace BastionHost
             Console.WriteLine(THost.Help);
             new Thread(() =>
             {
-                bool LGoOn = true;
-                while (LGoOn)
+                string LLine;
+                do
                 {
-                    var LLine = Console.ReadLine();
-                    LInvoker.Invoke(new Action(() =>
+                    LLine = Console.ReadLine() ?? "stop";
+                    var LCommand = LLine;
+                    LInvoker.BeginInvoke(new Action(() =>
                     {
                         try
                         {
-                            LGoOn = LHost.Execute(LLine);
+                            if (!LHost.Execute(LCommand))
+                                LContext.ExitThread();
                         }
                         catch (Exception LE)
                         {
@@ -40,7 +42,7 @@ namespace BastionHost
                         }
                     }));
                 }
-                LInvoker.BeginInvoke(new Action(LContext.ExitThread));
+                while (LLine.Trim() != "stop");
             }) { IsBackground = true }.Start();
             Application.Run(LContext);
             return 0;

@@ -47,7 +47,7 @@ namespace BastionHost
         /// </summary>
         public bool Execute(string ALine)
         {
-            var LWords = (ALine ?? "stop").Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+            var LWords = ALine.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
             var LArg = LWords.Length > 1 ? LWords[1] : "";
             switch (LWords.Length > 0 ? LWords[0] : "")
             {

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Runtime.InteropServices;
 using Jaldevan.Bastion.Com;
+using KeyGuardVisual;
 using TelnoLio.Drivers.BaseDrv;
 
 namespace KeyGuardDrv
@@ -13,6 +14,13 @@ namespace KeyGuardDrv
     [ComDefaultInterface(typeof(IBCustomDeviceClass))]
     public sealed class KeyGuardClass : BaseDrvClass
     {
+        /// <summary>
+        /// Код действия DrvWindows: окно инициализации ключниц
+        /// </summary>
+        public const int ActionInit = 2;
+
+        private InitForm FInitForm;
+
         public KeyGuardClass()
         {
             DriverName = "Драйвер СКУД \"KeyGuard\"";
@@ -55,11 +63,27 @@ namespace KeyGuardDrv
                     foreach (var inst in LocalInstanceList.OfType<IKeyGuardInt>().ToList())
                         inst.ReceiveNetString(AStr, AId);
                     break;
+                case 5: // Результат инициализации
+                    FInitForm?.SetProgress(AStr);
+                    break;
             }
         }
 
         public override void DrvWindows(int AAction)
         {
+            switch (AAction)
+            {
+                case ActionInit:
+                    using (var form = new InitForm(Core as IBCore, DeviceManager.GetDriverDevice(GetDeviceNoForMenu())))
+                    {
+                        if (form.IsDisposed)
+                            break;
+                        FInitForm = form;
+                        form.ShowDialog();
+                        FInitForm = null;
+                    }
+                    break;
+            }
         }
 
         public override string GetHelpFileName()

@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using KeyGuardCommon;
+using KeyGuardDrv;
+using Xunit;
+
+namespace KeyGuard.Tests.Driver
+{
+    /// <summary>
+    /// Работы драйвера (003) на заглушке ядра
+    /// </summary>
+    public class DriverTests
+    {
+        private static object Field(object AObject, string AName)
+        {
+            return AObject.GetType().GetField(AName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(AObject);
+        }
+
+        [Fact]
+        public void DriverInfoNamesItsClass()
+        {
+            using (var LRun = new THostRun())
+            {
+                Assert.Contains("Драйвер: Драйвер СКУД \"KeyGuard\", DRIVERID=267, версия 1.0.0.0, история: 1.0.0.0, класс: KeyGuardDrv.KeyGuardClass", LRun.Text);
+                Assert.IsType<TKeyGuardInt>(LRun.Host.Instance);
+            }
+        }
+
+        [Fact]
+        public void StartHandsServerToProtocolDriverThatStaysOff()
+        {
+            using (var LRun = new THostRun())
+            {
+                var LProt = Field(LRun.Host.Instance, "FProtDrv");
+                Assert.Equal("127.0.0.1", Field(LProt, "FIPServer"));
+                Assert.Equal(8000, Field(LProt, "FPortServer"));
+                Assert.Null(Field(LProt, "FKeyGuardThreads"));
+            }
+            var LTree = Path.GetTempFileName();
+            File.WriteAllText(LTree, File.ReadAllText(Path.Combine(THostRun.Samples, "tree.xml")).Replace(">127.0.0.1<", "><"));
+            using (var LRun = new THostRun(LTree))
+                Assert.Contains("Не задан IP-адрес сервера", LRun.Text);
+        }
+
+        [Fact]
+        public void FullInitRequestIsRefusedWithoutConnectedCabinet()
+        {
+            using (var LRun = new THostRun())
+            {
+                LRun.Host.Execute("net 110 3");
+                Assert.True(LRun.WaitFor("id=5: 110;-2"));
+                Assert.Contains("id=5: 110;-3", LRun.Text);
+                Assert.Contains("SDN=110 код=3 ", LRun.Text);
+                Assert.Contains("SDN=110 код=6 ", LRun.Text);
+                LRun.Host.Execute("net abc 3");
+                Assert.True(LRun.WaitFor(";-1"));
+            }
+        }
+
+        [Fact]
+        public void ChangeOfAccessLevelRaisesReinitOnItsCabinets()
+        {
+            using (var LRun = new THostRun())
+            {
+                LRun.Host.Execute("change " + Path.Combine(THostRun.Samples, "change.xml"));
+                Assert.Contains("SDN=110 код=41 ", LRun.Text);
+                Assert.Contains("SDN=120 код=41 ", LRun.Text);
+                LRun.Output.GetStringBuilder().Clear();
+                var LInt = (TKeyGuardInt)LRun.Host.Instance;
+                LInt.OnChange("<changes><change><actions><action><acc_levels><acc_level id='3'/></acc_levels></action></actions></change></changes>");
+                Assert.DoesNotContain("код=41", LRun.Text);
+            }
+        }
+
+        [Fact]
+        public void RefusedLicenceDestroysProtocolDriver()
+        {
+            using (var LRun = new THostRun())
+            {
+                LRun.Host.Execute("licence");
+                Assert.Contains("ЛИЦЕНЗИЯ: отказ", LRun.Text);
+                Assert.Null(Field(LRun.Host.Instance, "FProtDrv"));
+                LRun.Host.Execute("net 110 3");
+                LRun.Host.Core.WaitNetIdle();
+                Assert.DoesNotContain("110;-3", LRun.Text);
+            }
+        }
+
+        [Fact]
+        public void ReloadCommandReloadsWithEvent41()
+        {
+            using (var LRun = new THostRun())
+            {
+                var LProt = Field(LRun.Host.Instance, "FProtDrv");
+                LRun.Host.Core.Roots[0].All().First(x => x.SDN == 101).Params["PortServer"] = "8001";
+                LRun.Host.Execute("reload");
+                Assert.True(LRun.WaitFor("SDN=100 код=41 ", 8000));
+                Assert.Equal(8001, Field(LProt, "FPortServer"));
+                LRun.Host.Execute("wait");
+                LRun.Host.Execute("restore");
+                LRun.Host.Execute("setdate 01.02.2026 10:00:00");
+            }
+        }
+
+        [Fact]
+        public void UsersAreBuiltFromCardsOfLevelsWithCabinetKeys()
+        {
+            using (var LRun = new THostRun())
+            {
+                var LUsers = (List<TUser>)typeof(TKeyGuardInt).GetMethod("GetFullDataFromChangeManager", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(LRun.Host.Instance, new object[] { 110 });
+                Assert.Equal(new[] { "Иванов И.И.", "Петрова А." }, LUsers.Select(x => x.Name).OrderBy(x => x));
+                var LIvanov = LUsers.Single(x => x.Name == "Иванов И.И.");
+                Assert.Equal("1234", LIvanov.Pass);
+                Assert.Equal(BitConverter.GetBytes(0x00A1B2C3L), LIvanov.CardNo);
+                Assert.Equal(new[] { 112, 113 }, LIvanov.Keys);
+                var LPetrova = LUsers.Single(x => x.Name == "Петрова А.");
+                Assert.Equal("123456", LPetrova.Pass);
+                Assert.Equal(new[] { 113 }, LPetrova.Keys);
+                Assert.Contains("PIN больше 6 символов", LRun.Text);
+            }
+        }
+
+        [Fact]
+        public void ChangeSelectsCabinetsByKeyAndByCardLevel()
+        {
+            using (var LRun = new THostRun())
+            {
+                var LInt = (TKeyGuardInt)LRun.Host.Instance;
+                LInt.OnChange("<changes><change><actions><action><paccls><paccl SUBDEVICENO='122'/></paccls></action></actions></change></changes>");
+                Assert.Contains("SDN=120 код=41 ", LRun.Text);
+                Assert.DoesNotContain("SDN=110 код=41 ", LRun.Text);
+                LRun.Output.GetStringBuilder().Clear();
+                LInt.OnChange("<changes><change><actions><action><cards><card ACCESSLEVEL='1'/></cards></action></actions></change></changes>");
+                Assert.Contains("SDN=110 код=41 ", LRun.Text);
+                Assert.DoesNotContain("SDN=120 код=41 ", LRun.Text);
+            }
+        }
+    }
+}
