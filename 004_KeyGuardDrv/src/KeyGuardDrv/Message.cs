@@ -4,7 +4,14 @@ using System.IO;
 
 namespace KeyGuardDrv
 {
-    public class MessageBuff : List<Message> { }
+    public class MessageBuff : List<Message>
+    {
+        public new void Add(Message AItem) // - Клиенты добавляют из своих потоков, поток обработки забирает под тем же замком
+        {
+            lock (this)
+                base.Add(AItem);
+        }
+    }
     public class Message
     {
         public MessageTemplate MyEventStruct;
