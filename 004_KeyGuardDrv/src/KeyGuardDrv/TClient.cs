@@ -336,9 +336,11 @@ namespace KeyGuardDrv
         private TTelegram GetCMDByDevIP()
         {
             TTelegram RESULT=null;
+            lock (FCommandList) // - Список общий для всех ключниц и потока обработки ответов
+            {
             if ((InitCommandList.Count == 0) && (FCommandList.Count != 0))
             {
-                RESULT = FCommandList.FirstOrDefault(CMD => CMD.MessageSend == false);
+                RESULT = FCommandList.FirstOrDefault(CMD => CMD.MessageSend == false && CMD.DevIP == IP);
             }
             if (InitCommandList.Count != 0)
             {
@@ -349,6 +351,7 @@ namespace KeyGuardDrv
                 if (RESULT.InitCMDGuid == Guid.Empty)
                     FCommandList.Remove(RESULT);
                 return RESULT;
+            }
             }
             return null;
         }

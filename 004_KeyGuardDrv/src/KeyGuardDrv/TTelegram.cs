@@ -8,7 +8,7 @@ namespace KeyGuardDrv
         public static readonly byte[] Start = {0xA5, 0x5A, 0xB6, 0x6B};
         public static readonly byte[] End   = {0xB8, 0x8B, 0xC9, 0x9C};
 
-        private string DevIP;
+        public readonly string DevIP;
         // Параметры телеграммы:
         private static readonly byte[] EncryptorType = new Byte[2];// - Тип шифрования;
         private static readonly byte[] EncryptorKey = new Byte[2];// - Ключ шифрования;
