@@ -53,7 +53,7 @@ namespace KeyGuardDrv
         public readonly TKeyList KeyList = new TKeyList();
         public readonly List<Tuple<string, TTelegram>> InitCommandList = new List<Tuple<string, TTelegram>>();
         private System.Timers.Timer ClientConnectTimer;
-        private static CancellationTokenSource FCancel;
+        private CancellationTokenSource FCancel;
         public int PanelBreakStatus = 1 /*0-правда,1-ложь,2-неизвестно*/;
         private bool FIsRecreation;
         private readonly List<TTelegram> FCommandList;
