@@ -53,7 +53,7 @@ namespace KeyGuardDrv
         public readonly TKeyList KeyList = new TKeyList();
         public readonly List<Tuple<string, TTelegram>> InitCommandList = new List<Tuple<string, TTelegram>>();
         private System.Timers.Timer ClientConnectTimer;
-        private static CancellationTokenSource FCancel;
+        private CancellationTokenSource FCancel;
         public int PanelBreakStatus = 1 /*0-правда,1-ложь,2-неизвестно*/;
         private bool FIsRecreation;
         private readonly List<TTelegram> FCommandList;
@@ -336,9 +336,11 @@ namespace KeyGuardDrv
         private TTelegram GetCMDByDevIP()
         {
             TTelegram RESULT=null;
+            lock (FCommandList) // - Список общий для всех ключниц и потока обработки ответов
+            {
             if ((InitCommandList.Count == 0) && (FCommandList.Count != 0))
             {
-                RESULT = FCommandList.FirstOrDefault(CMD => CMD.MessageSend == false);
+                RESULT = FCommandList.FirstOrDefault(CMD => CMD.MessageSend == false && CMD.DevIP == IP);
             }
             if (InitCommandList.Count != 0)
             {
@@ -349,6 +351,7 @@ namespace KeyGuardDrv
                 if (RESULT.InitCMDGuid == Guid.Empty)
                     FCommandList.Remove(RESULT);
                 return RESULT;
+            }
             }
             return null;
         }
