@@ -101,7 +101,9 @@ namespace KeyGuard.Tests.Driver
                 Assert.Equal(8001, Field(LProt, "FPortServer"));
                 LRun.Host.Execute("wait");
                 LRun.Host.Execute("restore");
-                LRun.Host.Execute("setdate 01.02.2026 10:00:00");
+                var LLog = string.Join("\n", (IEnumerable<string>)Field(Field(LProt, "FKeyGuardLogBuff"), "FBuff"));
+                Assert.Contains("Работа приостановлена.", LLog);
+                Assert.Contains("Возобновление работы.", LLog);
             }
         }
 
@@ -137,6 +139,28 @@ namespace KeyGuard.Tests.Driver
                 LInt.OnChange("<changes><change><actions><action><cards><card ACCESSLEVEL='1'/></cards></action></actions></change></changes>");
                 Assert.Contains("SDN=110 код=41 ", LRun.Text);
                 Assert.DoesNotContain("SDN=120 код=41 ", LRun.Text);
+            }
+        }
+    }
+}
+
+namespace KeyGuard.Tests.Protocol
+{
+    [Collection("Протокол")]
+    public class TCoreEventsTests
+    {
+        [Fact]
+        public void KeyTakenReachesCoreThroughDriverInstance()
+        {
+            using (var LRun = new THostRun())
+            using (var S = new TStand((IEvents)LRun.Host.Instance, (11, "127.0.0.2", new[] { 2 })))
+            {
+                var C = S.Cabinet("127.0.0.2", new[] { 2 });
+                Assert.True(LRun.WaitFor("СОСТОЯНИЕ SDN=112 состояние=1"));
+                C.TakeKey(2, 3, 5, 0xABCDEF);
+                Assert.True(LRun.WaitFor("код=20 "));
+                Assert.Matches("СОБЫТИЕ SDN=112 код=20 время=[^ ]+ [^ ]+ карта=ABCDEF ExtStr1=3 ExtStr2=5", LRun.Text);
+                Assert.Equal(20, LRun.Host.Core.AllDevices().Single(x => x.SDN == 112).LastState);
             }
         }
     }

@@ -39,9 +39,11 @@ namespace KeyGuard.Tests.Protocol
         private readonly int FPort;
         private readonly List<TCabinetStub> FCabinets = new List<TCabinetStub>();
 
-        public TStand(params (int SDN, string IP, int[] Bases)[] AClients)
+        public TStand(params (int SDN, string IP, int[] Bases)[] AClients) : this(null, AClients) { }
+
+        public TStand(IEvents AEvents, params (int SDN, string IP, int[] Bases)[] AClients)
         {
-            Drv = new TKeyGuardProtDrv(Events, "");
+            Drv = new TKeyGuardProtDrv(AEvents ?? Events, "");
             var VLog = new KeyGuardLogBuff("KeyGuardTest");
             var VFree = new TcpListener(IPAddress.Loopback, 0);
             VFree.Start();
