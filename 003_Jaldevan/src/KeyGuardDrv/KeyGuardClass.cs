@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Runtime.InteropServices;
 using Jaldevan.Bastion.Com;
+using KeyGuardVisual;
 using TelnoLio.Drivers.BaseDrv;
 
 namespace KeyGuardDrv
@@ -13,6 +14,18 @@ namespace KeyGuardDrv
     [ComDefaultInterface(typeof(IBCustomDeviceClass))]
     public sealed class KeyGuardClass : BaseDrvClass
     {
+        /// <summary>
+        /// Код действия DrvWindows: окно конфигурации драйвера
+        /// </summary>
+        public const int ActionConfig = 1;
+
+        /// <summary>
+        /// Код действия DrvWindows: окно инициализации ключниц
+        /// </summary>
+        public const int ActionInit = 2;
+
+        private InitForm FInitForm;
+
         public KeyGuardClass()
         {
             DriverName = "Драйвер СКУД \"KeyGuard\"";
@@ -55,6 +68,9 @@ namespace KeyGuardDrv
                     foreach (var inst in LocalInstanceList.OfType<IKeyGuardInt>().ToList())
                         inst.ReceiveNetString(AStr, AId);
                     break;
+                case 5: // Результат инициализации
+                    FInitForm?.SetProgress(AStr);
+                    break;
             }
         }
 
@@ -62,11 +78,21 @@ namespace KeyGuardDrv
         {
             switch (AAction)
             {
-                case 1: // Конфигурация драйвера
+                case ActionConfig:
                     var template = new System.Xml.XmlDocument();
                     template.Load(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(new System.Uri(typeof(KeyGuardClass).Assembly.CodeBase).LocalPath), "KeyGuardTemplate.xml"));
                     using (var form = new DriverConfig.ConfigForm(Core as IBCore, DRIVERID, template, new KeyGuardConfigExt.TConfigParse()))
                         form.ShowDialog();
+                    break;
+                case ActionInit:
+                    using (var form = new InitForm(Core as IBCore, DeviceManager.GetDriverDevice(GetDeviceNoForMenu())))
+                    {
+                        if (form.IsDisposed)
+                            break;
+                        FInitForm = form;
+                        form.ShowDialog();
+                        FInitForm = null;
+                    }
                     break;
             }
         }

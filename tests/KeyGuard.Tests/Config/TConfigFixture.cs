@@ -9,9 +9,6 @@ using KeyGuardConfigExt;
 using KeyGuardDrv;
 using TelnoLio.Bastion.IKDv2;
 
-// Окна Windows Forms под Mono нельзя создавать из нескольких потоков сразу (падает libgdiplus/fontconfig)
-[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
-
 namespace KeyGuard.Tests.Config
 {
     /// <summary>
@@ -19,16 +16,15 @@ namespace KeyGuard.Tests.Config
     /// </summary>
     public sealed class TConfigFixture : IDisposable
     {
-        public static readonly string Dir = AppDomain.CurrentDomain.BaseDirectory;
         public readonly TCoreStub Core;
         public ConfigForm Form;
 
         public TConfigFixture(string ATreeXml = null)
         {
-            var LTree = Path.Combine(Dir, "samples", "tree.xml");
+            var LTree = Path.Combine(THostRun.Samples, "tree.xml");
             if (ATreeXml != null)
                 File.WriteAllText(LTree = Path.GetTempFileName(), ATreeXml);
-            Core = new TCoreStub(LTree, Path.Combine(Dir, "samples", "persons.xml"), TextWriter.Null);
+            Core = new TCoreStub(LTree, Path.Combine(THostRun.Samples, "persons.xml"), TextWriter.Null);
             Open();
         }
 
