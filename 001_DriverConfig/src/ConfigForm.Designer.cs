@@ -51,6 +51,8 @@ namespace DriverConfig
             this.GroupRemoveButton = new System.Windows.Forms.Button();
             this.GroupSelectedListBox = new System.Windows.Forms.ListBox();
             this.BottomPanel = new System.Windows.Forms.Panel();
+            this.ImportLink = new System.Windows.Forms.LinkLabel();
+            this.ExportLink = new System.Windows.Forms.LinkLabel();
             this.ImportClearLink = new System.Windows.Forms.LinkLabel();
             this.ProgressBar = new System.Windows.Forms.ProgressBar();
             this.ButtonOK = new System.Windows.Forms.Button();
@@ -277,6 +279,8 @@ namespace DriverConfig
             // 
             // BottomPanel
             // 
+            this.BottomPanel.Controls.Add(this.ImportLink);
+            this.BottomPanel.Controls.Add(this.ExportLink);
             this.BottomPanel.Controls.Add(this.ImportClearLink);
             this.BottomPanel.Controls.Add(this.ProgressBar);
             this.BottomPanel.Controls.Add(this.ButtonOK);
@@ -287,10 +291,30 @@ namespace DriverConfig
             this.BottomPanel.Size = new System.Drawing.Size(884, 40);
             this.BottomPanel.TabIndex = 1;
             // 
+            // ImportLink
+            // 
+            this.ImportLink.AutoSize = true;
+            this.ImportLink.Location = new System.Drawing.Point(12, 13);
+            this.ImportLink.Name = "ImportLink";
+            this.ImportLink.TabIndex = 0;
+            this.ImportLink.TabStop = true;
+            this.ImportLink.Text = "Импорт";
+            this.ImportLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.ImportLink_LinkClicked);
+            // 
+            // ExportLink
+            // 
+            this.ExportLink.AutoSize = true;
+            this.ExportLink.Location = new System.Drawing.Point(70, 13);
+            this.ExportLink.Name = "ExportLink";
+            this.ExportLink.TabIndex = 0;
+            this.ExportLink.TabStop = true;
+            this.ExportLink.Text = "Экспорт";
+            this.ExportLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.ExportLink_LinkClicked);
+            // 
             // ImportClearLink
             // 
             this.ImportClearLink.AutoSize = true;
-            this.ImportClearLink.Location = new System.Drawing.Point(12, 13);
+            this.ImportClearLink.Location = new System.Drawing.Point(135, 13);
             this.ImportClearLink.Name = "ImportClearLink";
             this.ImportClearLink.TabIndex = 0;
             this.ImportClearLink.TabStop = true;
@@ -300,9 +324,9 @@ namespace DriverConfig
             // ProgressBar
             // 
             this.ProgressBar.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
-            this.ProgressBar.Location = new System.Drawing.Point(200, 10);
+            this.ProgressBar.Location = new System.Drawing.Point(300, 10);
             this.ProgressBar.Name = "ProgressBar";
-            this.ProgressBar.Size = new System.Drawing.Size(480, 20);
+            this.ProgressBar.Size = new System.Drawing.Size(380, 20);
             this.ProgressBar.TabIndex = 1;
             this.ProgressBar.Visible = false;
             // 
@@ -387,6 +411,8 @@ namespace DriverConfig
         internal System.Windows.Forms.Button GroupRemoveButton;
         internal System.Windows.Forms.ListBox GroupSelectedListBox;
         internal System.Windows.Forms.Panel BottomPanel;
+        internal System.Windows.Forms.LinkLabel ImportLink;
+        internal System.Windows.Forms.LinkLabel ExportLink;
         internal System.Windows.Forms.LinkLabel ImportClearLink;
         internal System.Windows.Forms.ProgressBar ProgressBar;
         internal System.Windows.Forms.Button ButtonOK;

@@ -32,7 +32,7 @@ namespace KeyGuardConfigExt
                         return new Tuple<bool, string>(false, s);
                     }
 
-                    string[] lines = AInput.Split(new string[] { "\r\n" }, StringSplitOptions.None);
+                    string[] lines = AInput.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
 
                     for (int i=1; i < lines.Length; i++)
                     {
