@@ -134,7 +134,7 @@ namespace DriverConfig
         /// <summary>
         /// Сравнение конфигурации из файла (Config) с выбранным устройством: списки для LoadTreeFromFile
         /// </summary>
-        /// <param name="AConfig">Config: параметры выбранного устройства, его дочерние вершины, GUOGroups</param>
+        /// <param name="AConfig">Config: параметры и группа выбранного устройства, его дочерние вершины, GUOGroups</param>
         /// <param name="ADevice">Выбранное устройство</param>
         internal TImportLists CompareWithImport(XmlElement AConfig, TDeviceNodeData ADevice)
         {
@@ -144,7 +144,11 @@ namespace DriverConfig
                 LLists.Error = "нет вершины Config";
                 return LLists;
             }
-            LLists.Changing.Add(new TAddOrChangeItem(AConfig, ADevice, null));
+            // Свои параметры выбранного устройства (IP-адрес ключницы) файл не меняет: импорт в другую ключницу не должен дать ей чужой адрес.
+            // Params остаётся пустым: по нему LoadTreeFromFile очищает группу устройства, а Groups файла её заполняют
+            var LRoot = (XmlElement)AConfig.CloneNode(true);
+            LRoot.SelectSingleNode("Params")?.RemoveAll();
+            LLists.Changing.Add(new TAddOrChangeItem(LRoot, ADevice, null));
             LLists.Matched.Add(ADevice);
             LLists.Error = CompareImportNode(AConfig, ADevice, null, ADevice.ParsedElement.XMLNode, ADevice, LLists);
             AddLackingToDeleting(ADevice, LLists);
