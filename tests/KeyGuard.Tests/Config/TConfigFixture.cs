@@ -28,6 +28,13 @@ namespace KeyGuard.Tests.Config
             Open();
         }
 
+        /// <summary>Окно на ядре запущенной заглушки (THostRun)</summary>
+        public TConfigFixture(TCoreStub ACore)
+        {
+            Core = ACore;
+            Open();
+        }
+
         public ConfigForm Open()
         {
             Form?.Dispose();
