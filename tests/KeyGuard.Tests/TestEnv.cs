@@ -17,15 +17,23 @@ namespace KeyGuard.Tests
         public readonly StringWriter Output = new StringWriter();
         public readonly THost Host;
         private readonly TextWriter FConsole = Console.Out;
+        private readonly TextWriter FSyncOutput;
 
         public THostRun(string ATreeFile = null)
         {
-            Console.SetOut(TextWriter.Synchronized(Output));
+            FSyncOutput = TextWriter.Synchronized(Output);
+            Console.SetOut(FSyncOutput);
             Host = new THost(ATreeFile ?? Path.Combine(Samples, "tree.xml"), Path.Combine(Samples, "persons.xml"), Console.Out);
             Host.Start();
         }
 
-        public string Text { get { return Output.ToString(); } }
+        public string Text { get { lock (FSyncOutput) return Output.ToString(); } }
+
+        public void Clear()
+        {
+            lock (FSyncOutput)
+                Output.GetStringBuilder().Clear();
+        }
 
         /// <summary>
         /// Ждёт строку в выводе ядра

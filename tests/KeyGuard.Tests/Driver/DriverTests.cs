@@ -68,7 +68,7 @@ namespace KeyGuard.Tests.Driver
                 LRun.Host.Execute("change " + Path.Combine(THostRun.Samples, "change.xml"));
                 Assert.Contains("SDN=110 код=41 ", LRun.Text);
                 Assert.Contains("SDN=120 код=41 ", LRun.Text);
-                LRun.Output.GetStringBuilder().Clear();
+                LRun.Clear();
                 var LInt = (TKeyGuardInt)LRun.Host.Instance;
                 LInt.OnChange("<changes><change><actions><action><acc_levels><acc_level id='3'/></acc_levels></action></actions></change></changes>");
                 Assert.DoesNotContain("код=41", LRun.Text);
@@ -135,7 +135,7 @@ namespace KeyGuard.Tests.Driver
                 LInt.OnChange("<changes><change><actions><action><paccls><paccl SUBDEVICENO='122'/></paccls></action></actions></change></changes>");
                 Assert.Contains("SDN=120 код=41 ", LRun.Text);
                 Assert.DoesNotContain("SDN=110 код=41 ", LRun.Text);
-                LRun.Output.GetStringBuilder().Clear();
+                LRun.Clear();
                 LInt.OnChange("<changes><change><actions><action><cards><card ACCESSLEVEL='1'/></cards></action></actions></change></changes>");
                 Assert.Contains("SDN=110 код=41 ", LRun.Text);
                 Assert.DoesNotContain("SDN=120 код=41 ", LRun.Text);
