@@ -38,20 +38,27 @@ namespace DriverConfig
 
         private void ImportLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            string LFileName = null;
-            if (SelectedDevice != null)
-                new TDialogThread(AFileName => LFileName = AFileName, true);
+            var LFileName = PickFile(true);
             if (LFileName != null)
                 Import(LFileName);
         }
 
         private void ExportLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            string LFileName = null;
-            if (SelectedDevice != null)
-                new TDialogThread(AFileName => LFileName = AFileName, false);
+            var LFileName = PickFile(false);
             if (LFileName != null)
                 Export(LFileName);
+        }
+
+        /// <summary>
+        /// Файл для импорта или экспорта выбранного устройства (null - не выбран)
+        /// </summary>
+        private string PickFile(bool AIsImport)
+        {
+            string LFileName = null;
+            if (SelectedDevice != null)
+                new TDialogThread(AFileName => LFileName = AFileName, AIsImport);
+            return LFileName;
         }
 
         /// <summary>

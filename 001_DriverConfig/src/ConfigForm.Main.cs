@@ -86,11 +86,6 @@ namespace DriverConfig
         public IBCore Core { get { return FCore; } }
 
         /// <summary>
-        /// Расширение конфигурации драйвера
-        /// </summary>
-        public IExtConfig ExtConfig { get { return FExtConfig; } }
-
-        /// <summary>
         /// Устройства драйверов в дереве
         /// </summary>
         public TDrvsNodeData Drivers { get { return FDrivers; } }
