@@ -30,6 +30,7 @@ namespace BastionHost
         private readonly Dictionary<int, THWGroupInfo> FHWGroups = new Dictionary<int, THWGroupInfo>();
         private readonly BlockingCollection<Tuple<string, int>> FNetQueue = new BlockingCollection<Tuple<string, int>>();
         private int FNetPending;
+        private uint FLastLicenseList;
         private int FNextSDN;
 
         public TCoreStub(string ATreeFile, string APersonsFile, TextWriter AOutput)
@@ -269,9 +270,8 @@ namespace BastionHost
         #region Менеджер лицензий: всегда отказывает
         public uint RegisterModule(uint ALicenseId, uint ADeviceNo)
         {
-            var LId = (uint)FLicenseLists.Count + 1;
-            FLicenseLists[LId] = ADeviceNo;
-            return LId;
+            FLicenseLists[++FLastLicenseList] = ADeviceNo;
+            return FLastLicenseList;
         }
 
         public void UnRegisterModule(uint ALicenseEntitiesList)
