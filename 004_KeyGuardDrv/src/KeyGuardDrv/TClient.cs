@@ -131,6 +131,7 @@ namespace KeyGuardDrv
                                 KeyList.ResetKeyVisibleState();
                                 Client.Client.ReceiveTimeout = 1500;
                                 RequestListOfUnknownKeys();
+                                return;
                             }
                          }
                     }

@@ -95,6 +95,7 @@ namespace KeyGuard.Tests.Protocol
                 Assert.Equal(-1, S.Events.Read(E => E.Progress[0]));
                 System.Threading.Thread.Sleep(600);
                 Assert.Empty(C.Commands(0x81, 0x50));// - после отказа остальное не пишется
+                Assert.Equal(new short[] { -1 }, S.Events.Read(E => E.Progress.ToArray()));// - и успеха за отказом нет
             }
         }
 
