@@ -95,7 +95,6 @@ namespace DriverConfig
             this.TreeView.Size = new System.Drawing.Size(320, 521);
             this.TreeView.TabIndex = 0;
             this.TreeView.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(this.TreeView_AfterSelect);
-            this.TreeView.NodeMouseClick += new System.Windows.Forms.TreeNodeMouseClickEventHandler(this.TreeView_NodeMouseClick);
             // 
             // TreeMenu
             // 
@@ -169,7 +168,6 @@ namespace DriverConfig
             this.ChildListView.TabIndex = 0;
             this.ChildListView.UseCompatibleStateImageBehavior = false;
             this.ChildListView.View = System.Windows.Forms.View.Details;
-            this.ChildListView.DoubleClick += new System.EventHandler(this.ChildListView_DoubleClick);
             // 
             // ChildNameColumn
             // 
@@ -231,13 +229,10 @@ namespace DriverConfig
             // GroupAvailableListBox
             // 
             this.GroupAvailableListBox.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.GroupAvailableListBox.FormattingEnabled = true;
-            this.GroupAvailableListBox.Format += new System.Windows.Forms.ListControlConvertEventHandler(this.GroupListBox_Format);
             this.GroupAvailableListBox.IntegralHeight = false;
             this.GroupAvailableListBox.Name = "GroupAvailableListBox";
             this.GroupAvailableListBox.SelectionMode = System.Windows.Forms.SelectionMode.MultiExtended;
             this.GroupAvailableListBox.TabIndex = 0;
-            this.GroupAvailableListBox.DoubleClick += new System.EventHandler(this.GroupAddButton_Click);
             // 
             // GroupButtonsPanel
             // 
@@ -269,13 +264,10 @@ namespace DriverConfig
             // GroupSelectedListBox
             // 
             this.GroupSelectedListBox.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.GroupSelectedListBox.FormattingEnabled = true;
-            this.GroupSelectedListBox.Format += new System.Windows.Forms.ListControlConvertEventHandler(this.GroupListBox_Format);
             this.GroupSelectedListBox.IntegralHeight = false;
             this.GroupSelectedListBox.Name = "GroupSelectedListBox";
             this.GroupSelectedListBox.SelectionMode = System.Windows.Forms.SelectionMode.MultiExtended;
             this.GroupSelectedListBox.TabIndex = 2;
-            this.GroupSelectedListBox.DoubleClick += new System.EventHandler(this.GroupRemoveButton_Click);
             // 
             // BottomPanel
             // 
@@ -351,7 +343,6 @@ namespace DriverConfig
             this.ButtonCancel.TabIndex = 3;
             this.ButtonCancel.Text = "Отмена";
             this.ButtonCancel.UseVisualStyleBackColor = true;
-            this.ButtonCancel.Click += new System.EventHandler(this.ButtonCancel_Click);
             // 
             // ConfigForm
             // 

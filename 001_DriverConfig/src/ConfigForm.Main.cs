@@ -200,18 +200,6 @@ namespace DriverConfig
             ShowSelectedNode();
         }
 
-        private void TreeView_NodeMouseClick(object sender, TreeNodeMouseClickEventArgs e)
-        {
-            if (e.Button == MouseButtons.Right)
-                TreeView.SelectedNode = e.Node;
-        }
-
-        private void ChildListView_DoubleClick(object sender, EventArgs e)
-        {
-            if (ChildListView.SelectedItems.Count > 0 && ChildListView.SelectedItems[0].Tag is TDeviceNodeData LDevice && LDevice.TreeNode != null)
-                TreeView.SelectedNode = LDevice.TreeNode;
-        }
-
         /// <summary>
         /// Показ выбранного устройства: параметры, дочерние устройства, группа
         /// </summary>
@@ -410,19 +398,6 @@ namespace DriverConfig
             }
         }
 
-        /// <summary>
-        /// Устройство в списках группы: имя и ближайший родитель, который не вершина по умолчанию
-        /// </summary>
-        private void GroupListBox_Format(object sender, ListControlConvertEventArgs e)
-        {
-            if (!(e.ListItem is TDeviceNodeData LDevice))
-                return;
-            var LOwner = LDevice.Parent;
-            while (LOwner != null && LOwner.ParsedElement.IsDefaultNode)
-                LOwner = LOwner.Parent;
-            e.Value = LOwner != null && LOwner.Parent != null ? $"{LDevice.Name} ({LOwner.Name})" : LDevice.Name;
-        }
-
         private void GroupAddButton_Click(object sender, EventArgs e)
         {
             var LDevice = SelectedDevice;
@@ -479,7 +454,7 @@ namespace DriverConfig
 
         private void TreeMenu_Opening(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            // Меню открывается раньше NodeMouseClick: выбираем вершину под мышью здесь
+            // Меню открывается раньше выбора вершины: выбираем вершину под мышью здесь
             var LNode = TreeView.GetNodeAt(TreeView.PointToClient(Cursor.Position));
             if (LNode != null && LNode != TreeView.SelectedNode)
                 TreeView.SelectedNode = LNode;
@@ -673,11 +648,6 @@ namespace DriverConfig
                 TLogCommonFunc.ErrorMes($"Ошибка записи конфигурации в ядро: {LE.Message}");
                 MessageBox.Show($"Ошибка записи конфигурации в ядро: {LE.Message}", Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
-        }
-
-        private void ButtonCancel_Click(object sender, EventArgs e)
-        {
-            DialogResult = DialogResult.Cancel;
         }
 
         private void ConfigForm_FormClosed(object sender, FormClosedEventArgs e)

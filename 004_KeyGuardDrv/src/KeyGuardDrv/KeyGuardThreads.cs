@@ -42,7 +42,6 @@ namespace KeyGuardDrv
     public class KeyGuardThreads // - Сервер ключниц и поток обработки их ответов
     {
         public const byte CmdTypeWrite = 0x81;
-        public const byte CmdResetSensor = 0x40;
         public const byte CmdWriteUser = 0x50;
         public const byte CmdClearUsers = 0x51;
         public const byte CmdTypeRequest = 0x82;
@@ -51,7 +50,6 @@ namespace KeyGuardDrv
         public const byte CmdTypePoll = 0xA2;
         public const byte CmdPoll = 0x31;
 
-        public const byte EvNone = 0;
         public const byte EvKeyTaken = 1;
         public const byte EvKeyReturned = 2;
         public const byte EvCaseOpened = 3;

@@ -40,8 +40,6 @@ namespace KeyGuardDrv
             Name = AName;
         }
 
-        public int State { get { return FState; } }
-
         public void UpdatingStatus(int AState) //- Отправляет состояние ключа в ядро, если оно изменилось
         {
             if (FState == AState)
