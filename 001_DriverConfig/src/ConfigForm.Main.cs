@@ -507,11 +507,7 @@ namespace DriverConfig
             if (ADevice.Parent == null || ADevice.ParsedElement.IsDefaultNode)
                 return;
             var LParentTreeNode = ADevice.Parent.TreeNode;
-            RecurseDeleteDeviceWithChildsFromGroups(ADevice);
-            DeleteDeviceFromParams(ADevice);
-            ADevice.Parent.IsChanged = true;
-            ADevice.Remove();
-            ADevice.TreeNode?.Remove();
+            RecursiveClearAll(ADevice, ADevice.TreeNode);
             if (LParentTreeNode != null)
                 TreeView.SelectedNode = LParentTreeNode;
             ShowSelectedNode();
