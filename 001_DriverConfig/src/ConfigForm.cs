@@ -380,7 +380,7 @@ namespace DriverConfig
 				return new Tuple<bool, bool>(LResult, LWasChanged);
 			}, ACancel);
 		}
-		private XmlNode GetTemplateFromImportNode(int ADevType, int AAddr, XmlNode AXMLNode)
+		internal XmlNode GetTemplateFromImportNode(int ADevType, int AAddr, XmlNode AXMLNode)
 		{
 			for (var i = 0; i < AXMLNode.ChildNodes.Count; i++)
 			{

@@ -188,7 +188,7 @@ namespace DriverConfig
                     if (ACancel.IsCancellationRequested)
                         return;
                     var LSubDevice = LChilds[I] as IBSubDevice;
-                    var LTemplate = FindChildTemplate(LSubDevice.DevType, LSubDevice.Address);
+                    var LTemplate = FMainForm.GetTemplateFromImportNode(LSubDevice.DevType, LSubDevice.Address, ParsedElement.XMLNode);
                     if (LTemplate != null)
                         new TDeviceNodeData(FMainForm, this, LSubDevice, LTemplate, ACancel, false, -1, "", IsLoadConfigOnStart);
                     else
@@ -205,22 +205,6 @@ namespace DriverConfig
                 if (!Exists(x => x.DevType == LElement.DevType && x.Addr == LElement.Address))
                     new TDeviceNodeData(FMainForm, this, null, LNode, ACancel, true, -1, "", IsLoadConfigOnStart);
             }
-        }
-
-        /// <summary>
-        /// Вершина шаблона для дочернего устройства: по типу и, если в шаблоне задан, адресу
-        /// </summary>
-        public XmlNode FindChildTemplate(int ADevType, int AAddr)
-        {
-            foreach (XmlNode LNode in ParsedElement.XMLNode.ChildNodes)
-            {
-                if (LNode.Name != "Node" && LNode.Name != "DefaultNode")
-                    continue;
-                var LElement = new TParsedElement(LNode);
-                if (LElement.DevType == ADevType && (LElement.Address == -1 || LElement.Address == AAddr))
-                    return LNode;
-            }
-            return null;
         }
 
         /// <summary>
