@@ -47,7 +47,7 @@ namespace DriverConfig
         /// </summary>
         public ISite GetSite()
         {
-            return new TSite(this);
+            return new TSite();
         }
 
         #region ICustomTypeDescriptor
@@ -106,8 +106,6 @@ namespace DriverConfig
         /// </summary>
         private class TSite : ISite
         {
-            readonly TDynamicObject FOwner;
-            public TSite(TDynamicObject AOwner) { FOwner = AOwner; }
             public IComponent Component { get { return null; } }
             public IContainer Container { get { return null; } }
             public bool DesignMode { get { return false; } }
