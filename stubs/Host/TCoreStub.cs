@@ -169,8 +169,8 @@ namespace BastionHost
         public void SaveLogicDevice(IBSubDevice ADevice)
         {
             var LClone = (TSubDeviceStub)ADevice;
-            var LDevice = AllDevices().FirstOrDefault(x => x.SDN == LClone.SDN);
-            var LParent = LClone.Parent == null ? null : AllDevices().FirstOrDefault(x => x.SDN == LClone.Parent.SDN);
+            var LDevice = (TSubDeviceStub)GetSubDeviceBySdn(LClone.SDN);
+            var LParent = LClone.Parent == null ? null : (TSubDeviceStub)GetSubDeviceBySdn(LClone.Parent.SDN);
             var LIsNew = LDevice == null;
             if (LIsNew)
             {
@@ -196,7 +196,7 @@ namespace BastionHost
         /// </summary>
         public void DeleteLogicDevice(IBSubDevice ADevice)
         {
-            var LDevice = AllDevices().FirstOrDefault(x => x.SDN == ADevice.SDN);
+            var LDevice = (TSubDeviceStub)GetSubDeviceBySdn(ADevice.SDN);
             if (LDevice == null)
                 return;
             if (LDevice.Parent != null)
