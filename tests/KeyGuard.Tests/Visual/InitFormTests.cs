@@ -68,6 +68,7 @@ namespace KeyGuard.Tests.Visual
                 var LForm = Open(LRun, out var LUi);
                 Click(LForm, "InitButton");
                 Assert.True(LRun.WaitFor("id=3: 110"));
+                Assert.True(Visible(LForm, "ProgressPanel"));
                 var LDriver = LRun.Host.DriverClass;
                 LDriver.ReceiveNetString("110;-3", 5);
                 Assert.Equal(30000, TUiThread.On(LForm, () => TUiThread.Field<Timer>(LForm, "NoAnswerTimer").Interval));
