@@ -157,6 +157,7 @@ namespace DriverConfig
                                     }
                                     AChangingList.Insert(0, AAddingList[i]);
                                     IsNotContains = false;
+                                    break;
                                 }
                             }
                         }

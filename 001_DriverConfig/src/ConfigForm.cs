@@ -108,6 +108,7 @@ namespace DriverConfig
 										}
 										AChangingList.Insert(0, AAddingList[I]);
 										LNeedToLoad = false;
+										break;
 									}
 								}
 							}
@@ -410,9 +411,9 @@ namespace DriverConfig
 				DeleteDeviceFromParams(ADeviceNode);
 				LResult = true;
 			}
-			for (var i = 0; i < ADeviceNode.Count; i++)
+			for (var i = ADeviceNode.Count - 1; i >= 0; i--)
 			{
-				LResult = LResult || RecurseDeleteAllChilds(ADeviceNode[i]);
+				LResult = RecurseDeleteAllChilds(ADeviceNode[i]) || LResult;
 			}
 			if (ADeviceNode.Parent != null)
 			{
@@ -528,7 +529,7 @@ namespace DriverConfig
 						{
 							if (AExport.GroupList[I].Item2 == AExport.DevicesXMLNodeList[J].Item2)
 								AExport.DevicesXMLNodeList[J].Item1.SetAttributeValue("GroupingID", AExport.GroupList[I].Item1);
-							LCounter = I * J;
+							LCounter = I * AExport.DevicesXMLNodeList.Count + J + 1;
 							ACallback.SetProgress(LCounter, LCount);
 						}
 					}
@@ -542,7 +543,7 @@ namespace DriverConfig
 								AExport.DevicesXMLNodeList[J].Item1.SetAttributeValue("GUOAddr", AExport.GUOGroupList[I].Item2);
 								AExport.DevicesXMLNodeList[J].Item1.SetAttributeValue("CanDisarmInGUO", AExport.GUOGroupList[I].Item3);
 							}
-							LCounter = LCounter1 + I * J;
+							LCounter = LCounter1 + I * AExport.DevicesXMLNodeList.Count + J + 1;
 							ACallback.SetProgress(LCounter, LCount);
 						}
 					}

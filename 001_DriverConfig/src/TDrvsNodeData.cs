@@ -75,8 +75,10 @@ namespace DriverConfig
                                            FFullTemplate.DocumentElement.Attributes["TemplateVersion"].Value, "");
                     }
                 }
-                catch (Exception)
+                catch (Exception AE)
                 {
+                    BastionCommonConst.TLogCommonFunc.ErrorMes($"Ошибка загрузки устройств драйвера {DrvID}: {AE.Message}");
+                    throw;
                 }
             }
         }

@@ -25,7 +25,7 @@ namespace DriverConfig
                 SendKeys.SendWait("^{c}");
             }
 
-            return false;
+            return base.ProcessCmdKey(ref AMsg, AKeyData);
         }
     }
 }

@@ -1,5 +1,8 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml;
 using DriverConfig;
 using Xunit;
 
@@ -26,6 +29,11 @@ namespace KeyGuard.Tests.Config
                 Assert.Equal("8000", LFix.Grid("PortServer"));
                 Assert.Equal(new[] { "Сервер", "Ключницы" }, LFix.Select().Select(x => x.Name));
                 Assert.Equal(new[] { "Сервер", "Ключницы" }, LFix.Form.ChildListView.Items.Cast<ListViewItem>().Select(x => x.Text));
+                // Устройства не загрузились (у шаблона нет версии): окно не открывается с неполным деревом
+                var LTemplate = new XmlDocument();
+                LTemplate.Load(Path.Combine(Path.GetDirectoryName(new Uri(typeof(KeyGuardDrv.KeyGuardClass).Assembly.CodeBase).LocalPath), "KeyGuardTemplate.xml"));
+                LTemplate.DocumentElement.RemoveAttribute("TemplateVersion");
+                Assert.ThrowsAny<Exception>(() => new ConfigForm(LFix.Core, 267, LTemplate, null));
             }
         }
 

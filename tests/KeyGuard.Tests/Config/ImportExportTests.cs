@@ -117,6 +117,22 @@ namespace KeyGuard.Tests.Config
         }
 
         [Fact]
+        public void ImportWithoutCabinet_OK_CoreDeletesCabinetAndEachOfItsDevices()
+        {
+            var LOutput = new StringWriter();
+            using (var LFix = new TConfigFixture(new TCoreStub(Path.Combine(THostRun.Samples, "tree.xml"), Path.Combine(THostRun.Samples, "persons.xml"), LOutput)))
+            {
+                LFix.Select("Ключницы");
+                var LFile = Path.GetTempFileName();
+                File.WriteAllText(LFile, "<Config><Node DevType='44' Address='2'><Node DevType='43' Address='1'><Node DevType='19' Address='1' /></Node></Node></Config>");
+                Assert.True(LFix.Form.Import(LFile));
+                LFix.Form.ButtonOK.PerformClick();
+                Assert.Equal(new[] { 110, 111, 112, 113 }, System.Text.RegularExpressions.Regex.Matches(LOutput.ToString(), @"УДАЛЕНО \[(\d+)\]")
+                    .Cast<System.Text.RegularExpressions.Match>().Select(x => int.Parse(x.Groups[1].Value)).OrderBy(x => x));
+            }
+        }
+
+        [Fact]
         public void ClearCabinet_DeclineChangesNothing_ConfirmRemovesKeysAndResetsParams()
         {
             using (var LFix = new TConfigFixture())
