@@ -19,11 +19,11 @@ namespace KeyGuard.Tests
         private readonly TextWriter FConsole = Console.Out;
         private readonly TextWriter FSyncOutput;
 
-        public THostRun(string ATreeFile = null)
+        public THostRun(string ATreeFile = null, string APersonsFile = null)
         {
             FSyncOutput = TextWriter.Synchronized(Output);
             Console.SetOut(FSyncOutput);
-            Host = new THost(ATreeFile ?? Path.Combine(Samples, "tree.xml"), Path.Combine(Samples, "persons.xml"), Console.Out);
+            Host = new THost(ATreeFile ?? Path.Combine(Samples, "tree.xml"), APersonsFile ?? Path.Combine(Samples, "persons.xml"), Console.Out);
             Host.Start();
         }
 

@@ -37,11 +37,11 @@ namespace KeyGuardDrv
 
         private void TimerCallback(object source, ElapsedEventArgs e)
         {
+            FReloadTimer.Enabled = false;
             Reload();
             var device = (OwnerClass.Core as IBCore).DeviceManager.GetDriverDevice(Port);
             if (device != null)
                 OnEvent((device as IBSubDevice).SDN, 41, DateTime.Now);
-            FReloadTimer.Enabled = false;
         }
 
         /// <summary>
@@ -83,6 +83,12 @@ namespace KeyGuardDrv
         /// </summary>
         public override void DestroyDone()
         {
+            FReloadTimer.Dispose();
+            if (FProtDrv != null)
+            {
+                FProtDrv.DestroyAll();
+                FProtDrv = null;
+            }
             FChangeManager.UnSubscribe(this);
             Core.LicenseManager.UnRegisterModule(LicenseEntitiesListID);
         }
@@ -203,7 +209,8 @@ namespace KeyGuardDrv
                         {
                             (OwnerClass.Core as IBCore).NetManager.BroadcastMessage(newDevice + ";-3", 267, 5, false);
                             OnEvent(newDevice, 3, DateTime.Now);
-                            if (!FProtDrv.FullInit(newDevice, GetFullDataFromChangeManager(newDevice)))
+                            var users = GetFullDataFromChangeManager(newDevice);
+                            if (users == null || !FProtDrv.FullInit(newDevice, users))
                             {
                                 (OwnerClass.Core as IBCore).NetManager.BroadcastMessage(newDevice + ";-2", 267, 5, false);
                                 OnEvent(newDevice, 6, DateTime.Now);
@@ -358,6 +365,8 @@ namespace KeyGuardDrv
                             }
                         }
                     }
+                    else
+                        return null;
                 }
 
                 foreach (var contrUsers in userDictionary)
@@ -405,11 +414,14 @@ namespace KeyGuardDrv
                             result.Add(new TUser(fullname, pinStr, fcBytes, contrUsers.Value));
                         }
                     }
+                    else
+                        return null;
                 }
             }
             catch (Exception ex)
             {
-                Logs.DebugEvent("Общая ошибка запроса данных у ядра: " + ex.Message);
+                Logs.ErrorEvent("Общая ошибка запроса данных у ядра: " + ex.Message);
+                return null;
             }
             return result;
         }

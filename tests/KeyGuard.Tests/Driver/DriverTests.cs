@@ -3,8 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
 using KeyGuardCommon;
 using KeyGuardDrv;
+using TelnoLio.Drivers.BaseDrv;
 using Xunit;
 
 namespace KeyGuard.Tests.Driver
@@ -26,6 +30,18 @@ namespace KeyGuard.Tests.Driver
             {
                 Assert.Contains("Драйвер: Драйвер СКУД \"KeyGuard\", DRIVERID=267, версия 1.0.0.0, история: 1.0.0.0, класс: KeyGuardDrv.KeyGuardClass", LRun.Text);
                 Assert.IsType<TKeyGuardInt>(LRun.Host.Instance);
+                // Скрипт обновления БД - в windows-1251
+                var LScript = BaseDrvCommon.GetWorkPath() + @"\Updates\9.9.9.9.sql";
+                Directory.CreateDirectory(Path.GetDirectoryName(LScript));
+                File.WriteAllText(LScript, "UPDATE Ключи SET Помещение = '101'", Encoding.GetEncoding(1251));
+                try
+                {
+                    Assert.Equal("UPDATE Ключи SET Помещение = '101'", LRun.Host.Info.GetScriptForVersion("9.9.9.9"));
+                }
+                finally
+                {
+                    File.Delete(LScript);
+                }
             }
         }
 
@@ -95,10 +111,19 @@ namespace KeyGuard.Tests.Driver
             using (var LRun = new THostRun())
             {
                 var LProt = Field(LRun.Host.Instance, "FProtDrv");
-                LRun.Host.Core.Roots[0].All().First(x => x.SDN == 101).Params["PortServer"] = "8001";
+                var LServer = LRun.Host.Core.Roots[0].All().First(x => x.SDN == 101);
+                LServer.Params["PortServer"] = "8001";
                 LRun.Host.Execute("reload");
                 Assert.True(LRun.WaitFor("SDN=100 код=41 ", 8000));
                 Assert.Equal(8001, Field(LProt, "FPortServer"));
+                // Изменение во время перезагрузки (сервер остановлен) загружается следующей перезагрузкой
+                LServer.Params["PortServer"] = "8002";
+                LRun.Host.Execute("reload");
+                Assert.True(SpinWait.SpinUntil(() => Field(LProt, "FKeyGuardLogBuff") == null, 8000));
+                LServer.Params["PortServer"] = "8003";
+                LRun.Host.Execute("reload");
+                Assert.True(SpinWait.SpinUntil(() => Regex.Matches(LRun.Text, "SDN=100 код=41 ").Count == 3, 10000));
+                Assert.Equal(8003, Field(LProt, "FPortServer"));
                 LRun.Host.Execute("wait");
                 LRun.Host.Execute("restore");
                 var LLog = string.Join("\n", (IEnumerable<string>)Field(Field(LProt, "FKeyGuardLogBuff"), "FBuff"));
@@ -123,6 +148,14 @@ namespace KeyGuard.Tests.Driver
                 Assert.Equal("123456", LPetrova.Pass);
                 Assert.Equal(new[] { 113 }, LPetrova.Keys);
                 Assert.Contains("PIN больше 6 символов", LRun.Text);
+            }
+            // Ошибка в данных пропуска: списка нет, а не часть его
+            var LPersons = Path.GetTempFileName();
+            File.WriteAllText(LPersons, File.ReadAllText(Path.Combine(THostRun.Samples, "persons.xml")).Replace("FC=\"00D4E5F6\"", "FC=\"нет\""));
+            using (var LRun = new THostRun(null, LPersons))
+            {
+                Assert.Null(typeof(TKeyGuardInt).GetMethod("GetFullDataFromChangeManager", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(LRun.Host.Instance, new object[] { 110 }));
+                Assert.Contains("ОШИБКА: Общая ошибка запроса данных у ядра", LRun.Text);
             }
         }
 

@@ -108,7 +108,7 @@ namespace TelnoLio.Drivers.BaseDrv
             string tempStrResult = "";
             if (File.Exists(tempSqlFormatStr))
             {
-                tempStrResult = File.ReadAllText(tempSqlFormatStr);
+                tempStrResult = File.ReadAllText(tempSqlFormatStr, Encoding.GetEncoding(1251));
 
                 byte[] uniBytes = Encoding.Unicode.GetBytes(tempStrResult);
                 Encoding winEncoding = Encoding.GetEncoding(1251);
@@ -178,7 +178,7 @@ namespace TelnoLio.Drivers.BaseDrv
             Guid guid = t.GUID;
             try
             {
-                Registry.ClassesRoot.DeleteSubKey(@"CLSID\" + guid.ToString("B") + @"\Implemented Categories");
+                Registry.ClassesRoot.DeleteSubKeyTree(@"CLSID\" + guid.ToString("B") + @"\Implemented Categories");
             }
             catch (System.Exception E)
             {
