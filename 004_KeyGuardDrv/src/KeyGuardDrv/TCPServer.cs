@@ -47,6 +47,7 @@ namespace KeyGuardDrv
             {
                 FKeyGuardLogBuff.AddMessage("WriteOnlyTXT", TLogConst.GetCurrentMethod(),
                     String.Format("Сервер: {0}:{1}\nИсключение:\n{2}\n", FIP, FPort, e), true);
+                return;
             }
             
             while (IAMWorking)
@@ -66,7 +67,10 @@ namespace KeyGuardDrv
                         var remoteIpEndPoint = (IPEndPoint)ViNewClient.Client.RemoteEndPoint;
                         TClient Client = FKeyGuardProtDrv.ClientList.GetClientByIP(remoteIpEndPoint.Address.ToString());
                         if (FCancelTokenSource.IsCancellationRequested)
+                        {
+                            ViNewClient.Close();
                             break;
+                        }
                         if (Client != null)
                         {
                             Client.ReСreateClient();
@@ -95,18 +99,19 @@ namespace KeyGuardDrv
                         String.Format("Исключение:\n{0}\n", e),true);                        
                 }
             }
+            FListener.Stop();
         }       
 
         public void Stop()
         {
             FKeyGuardLogBuff.AddMessage("WriteOnlyTXT", TLogConst.GetCurrentMethod(),
                         String.Format("Сервер: {0}:{1}\nОстановка.\n", FIP, FPort),true);
-            if ((FListener != null)&&(IAMWorking))
+            if (IAMWorking)
             {
                 FCancelTokenSource.Cancel();
                 IAMWorking = false;
                 FKeyGuardProtDrv.ClientList.StopAllClient();                
-                FListener.Stop();
+                FListener?.Stop();
                 FKeyGuardLogBuff.AddMessage("WriteOnlyTXT", TLogConst.GetCurrentMethod(),
                         String.Format("Сервер: {0}:{1}\nОстановлен.\n", FIP, FPort),true);
             }

@@ -195,7 +195,7 @@ namespace KeyGuardProt
             {
                 return false;
             }
-            if (VClient.DevState == 0 || VClient.DevState == 5)  //если устр не в сети или в ошибке
+            if (VClient.DevState == 0 || VClient.DevState == 5 || FKeyGuardThreads == null)  //если устр не в сети, в ошибке или сервер остановлен
             {
                 return false;
             }
@@ -220,8 +220,8 @@ namespace KeyGuardProt
         /// <param name="ASDN">сдн устр</param>
         public void StopInit(int ASDN)
         {
-            FKeyGuardThreads.StopInit(ASDN);
-            FKeyGuardLogBuff.AddMessage("WriteOnlyTXT", TLogConst.GetCurrentMethod(), string.Format("SDN {0} Инициализация прервана.", ASDN), true);
+            FKeyGuardThreads?.StopInit(ASDN);
+            FKeyGuardLogBuff?.AddMessage("WriteOnlyTXT", TLogConst.GetCurrentMethod(), string.Format("SDN {0} Инициализация прервана.", ASDN), true);
         }
 
         /// <summary>

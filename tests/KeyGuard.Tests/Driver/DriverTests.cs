@@ -73,6 +73,12 @@ namespace KeyGuard.Tests.Driver
                 Assert.Contains("SDN=110 код=6 ", LRun.Text);
                 LRun.Host.Execute("net abc 3");
                 Assert.True(LRun.WaitFor(";-1"));
+                // Прерывание при незапущенном сервере ключниц
+                LRun.Clear();
+                LRun.Host.Execute("net 110 4");
+                Assert.True(LRun.WaitFor("SDN=110 код=6 "));
+                LRun.Host.Core.WaitNetIdle();
+                Assert.DoesNotContain("ОШИБКА", LRun.Text);
             }
         }
 

@@ -1,7 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using KeyGuardCommon;
 using KeyGuardDrv;
+using KeyGuardProt;
 using Xunit;
 
 namespace KeyGuard.Tests.Protocol
@@ -25,6 +28,26 @@ namespace KeyGuard.Tests.Protocol
                 Assert.Equal(new[] { (101, 1), (102, 20), (103, 5) }, S.Events.Read(E => E.States.OrderBy(X => X.SDN).ToArray()));
                 Assert.Equal(new List<int> { 1, 2 }, Bases(C.Commands(0x82, 0xF0)));
                 Assert.Equal(34, S.Drv.ClientList[0].DevState);
+            }
+        }
+
+        [Fact]
+        public void BusyPortIsLoggedOnceAndServerStops()
+        {
+            var VBusy = new TcpListener(IPAddress.Loopback, 0);
+            VBusy.Start();
+            try
+            {
+                var VLog = new KeyGuardLogBuff("KeyGuardTest");
+                var VThreads = new KeyGuardThreads(new TKeyGuardProtDrv(new TEventsRecorder(), ""), VLog, "127.0.0.1", ((IPEndPoint)VBusy.LocalEndpoint).Port);
+                VThreads.StartTCPListener();
+                System.Threading.Thread.Sleep(500);
+                VThreads.StopTCPListener();
+                Assert.Single(KeyGuard.Tests.TUiThread.Field<Queue<string>>(VLog, "FBuff"), L => L.Contains("Исключение"));
+            }
+            finally
+            {
+                VBusy.Stop();
             }
         }
 
@@ -96,6 +119,20 @@ namespace KeyGuard.Tests.Protocol
                 System.Threading.Thread.Sleep(600);
                 Assert.Empty(C.Commands(0x81, 0x50));// - после отказа остальное не пишется
                 Assert.Equal(new short[] { -1 }, S.Events.Read(E => E.Progress.ToArray()));// - и успеха за отказом нет
+            }
+        }
+
+        [Fact]
+        public void InitOnStoppedServerIsRefused()
+        {
+            using (var S = new TStand((10, "127.0.0.2", new[] { 1 })))
+            {
+                S.Cabinet("127.0.0.2", new[] { 1 });
+                Assert.True(S.Events.WaitFor(E => E.States.Count == 1));
+                S.Drv.StopServer();// - ключница в списке на связи, потоков сервера нет
+                Assert.False(S.Drv.FullInit(10, Users(1)));
+                S.Drv.StopInit(10);
+                Assert.Empty(S.Events.Read(E => E.Progress));
             }
         }
 
