@@ -1,8 +1,6 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using System.Xml;
 using DriverConfig;
 using Xunit;
 
@@ -30,8 +28,7 @@ namespace KeyGuard.Tests.Config
                 Assert.Equal(new[] { "Сервер", "Ключницы" }, LFix.Select().Select(x => x.Name));
                 Assert.Equal(new[] { "Сервер", "Ключницы" }, LFix.Form.ChildListView.Items.Cast<ListViewItem>().Select(x => x.Text));
                 // Устройства не загрузились (у шаблона нет версии): окно не открывается с неполным деревом
-                var LTemplate = new XmlDocument();
-                LTemplate.Load(Path.Combine(Path.GetDirectoryName(new Uri(typeof(KeyGuardDrv.KeyGuardClass).Assembly.CodeBase).LocalPath), "KeyGuardTemplate.xml"));
+                var LTemplate = TConfigFixture.Template();
                 LTemplate.DocumentElement.RemoveAttribute("TemplateVersion");
                 Assert.ThrowsAny<Exception>(() => new ConfigForm(LFix.Core, 267, LTemplate, null));
             }

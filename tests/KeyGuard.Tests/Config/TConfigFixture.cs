@@ -35,12 +35,18 @@ namespace KeyGuard.Tests.Config
             Open();
         }
 
+        /// <summary>Шаблон драйвера рядом со сборкой, как его берёт DrvWindows(1)</summary>
+        public static XmlDocument Template()
+        {
+            var LTemplate = new XmlDocument();
+            LTemplate.Load(Path.Combine(Path.GetDirectoryName(new Uri(typeof(KeyGuardClass).Assembly.CodeBase).LocalPath), "KeyGuardTemplate.xml"));
+            return LTemplate;
+        }
+
         public ConfigForm Open()
         {
             Form?.Dispose();
-            var LTemplate = new XmlDocument();
-            LTemplate.Load(Path.Combine(Path.GetDirectoryName(new Uri(typeof(KeyGuardClass).Assembly.CodeBase).LocalPath), "KeyGuardTemplate.xml"));
-            Form = new ConfigForm(Core, new KeyGuardClass().DRIVERID, LTemplate, new TConfigParse());
+            Form = new ConfigForm(Core, new KeyGuardClass().DRIVERID, Template(), new TConfigParse());
             Form.Show();
             return Form;
         }

@@ -141,10 +141,11 @@ namespace KeyGuard.Tests.Driver
         [Fact]
         public void UsersAreBuiltFromCardsOfLevelsWithCabinetKeys()
         {
+            List<TUser> Users(THostRun ARun) => (List<TUser>)typeof(TKeyGuardInt).GetMethod("GetFullDataFromChangeManager", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(ARun.Host.Instance, new object[] { 110 });
             using (var LRun = new THostRun())
             {
-                var LUsers = (List<TUser>)typeof(TKeyGuardInt).GetMethod("GetFullDataFromChangeManager", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .Invoke(LRun.Host.Instance, new object[] { 110 });
+                var LUsers = Users(LRun);
                 Assert.Equal(new[] { "Иванов И.И.", "Петрова А." }, LUsers.Select(x => x.Name).OrderBy(x => x));
                 var LIvanov = LUsers.Single(x => x.Name == "Иванов И.И.");
                 Assert.Equal("1234", LIvanov.Pass);
@@ -160,7 +161,7 @@ namespace KeyGuard.Tests.Driver
             File.WriteAllText(LPersons, File.ReadAllText(Path.Combine(THostRun.Samples, "persons.xml")).Replace("FC=\"00D4E5F6\"", "FC=\"нет\""));
             using (var LRun = new THostRun(null, LPersons))
             {
-                Assert.Null(typeof(TKeyGuardInt).GetMethod("GetFullDataFromChangeManager", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(LRun.Host.Instance, new object[] { 110 }));
+                Assert.Null(Users(LRun));
                 Assert.Contains("ОШИБКА: Общая ошибка запроса данных у ядра", LRun.Text);
             }
         }
