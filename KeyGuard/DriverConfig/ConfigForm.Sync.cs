@@ -41,7 +41,7 @@ namespace DriverConfig
             }
         }
 
-        private Tuple<bool, bool> CreateTree_GO(List<TAddOrChangeItem> AChangingList, List<TAddOrChangeItem> AAddingList, List<TDeviceNodeData> ADeletingList, IExtConfigAsyncCallback ACallback,
+        private Tuple<bool, bool> CreateTree(List<TAddOrChangeItem> AChangingList, List<TAddOrChangeItem> AAddingList, List<TDeviceNodeData> ADeletingList, IExtConfigAsyncCallback ACallback,
                                                 TDeviceNodeData ADevice, bool AIsLoadConfigOnStart, bool AIsNeedToRename, List<Tuple<int, bool>> AGUOList)
         {
             bool AIsTreeChanged = false;
@@ -477,7 +477,7 @@ namespace DriverConfig
 
         }
 
-        private TExportHelper SaveAndLoad_GO(TDeviceNodeData ADevice, IExtConfigAsyncCallback ACallback)
+        private TExportHelper SaveTree(TDeviceNodeData ADevice, IExtConfigAsyncCallback ACallback)
         {
             try
             {
