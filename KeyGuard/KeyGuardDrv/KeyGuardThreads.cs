@@ -86,8 +86,7 @@ namespace KeyGuardDrv
             if (FIsWorking)
                 return;
             FIsWorking = true;
-            var VKeyGuardProtDrv = FKeyGuardProtDrv;
-            FTCPServer = new TCPServer(ref VKeyGuardProtDrv, FKeyGuardLogBuff, FIP, FPort);
+            FTCPServer = new TCPServer(FKeyGuardProtDrv, FKeyGuardLogBuff, FIP, FPort);
             FMessageThread = new Thread(MessageHandler) { IsBackground = true, Name = "KeyGuardMessages" };
             FMessageThread.Start();
         }
@@ -218,7 +217,7 @@ namespace KeyGuardDrv
             TClient VClient = FKeyGuardProtDrv.ClientList.GetClientByIP(AMessage.DevIP);
             if (VClient == null)
                 return;
-            var VEvent = AMessage.MyEventStruct;
+            var VEvent = AMessage.Telegram;
             var VData = VEvent.Data ?? new byte[0];
             VClient.ResetTimer();
             VClient.SetDevEvent(1, DateTime.Now);

@@ -14,39 +14,40 @@ namespace KeyGuardDrv
     }
     public class Message
     {
-        public MessageTemplate MyEventStruct;
+        public MessageTemplate Telegram;
         public readonly string DevIP;
 
         public Message(List<byte> AMessage,string ADevIP)
         { 
             DevIP = ADevIP;
-            using (var x1 = new MemoryStream(AMessage.ToArray()))
-                using (var x2 = new BinaryReader(x1))
+            using (var MessageStream = new MemoryStream(AMessage.ToArray()))
+                using (var Reader = new BinaryReader(MessageStream))
                     {
-                        MyEventStruct.StartByte = BitConverter.GetBytes(x2.ReadInt32());// - Заголовок начала телеграммы;
-                        MyEventStruct.EncrType = BitConverter.GetBytes(x2.ReadInt16());// - Тип шифрования;
-                        MyEventStruct.NotUsed = BitConverter.GetBytes(x2.ReadInt16());// - Ключ шифрования;
-                        MyEventStruct.Signature = BitConverter.GetBytes(x2.ReadInt32()); // - Цифровая подпись;
-                        MyEventStruct.DestReal = BitConverter.GetBytes(x2.ReadInt16());// - Назначение Real-Time;
-                        MyEventStruct.TimeToLife = x2.ReadByte();// - Время жизни данного телеграммы;
-                        MyEventStruct.ProtVer = x2.ReadByte();// - Версия протокола;
-                        MyEventStruct.Length = BitConverter.GetBytes(x2.ReadInt16());// - Длина телеграммы сообщения;
-                        MyEventStruct.SRC = BitConverter.GetBytes(x2.ReadInt32());// - Адрес источника телеграммы;
-                        MyEventStruct.DST = BitConverter.GetBytes(x2.ReadInt32());// - Адрес приемника телеграммы;
-                        MyEventStruct.REF = BitConverter.GetBytes(x2.ReadInt16());// - Адрес соединения.
-                        MyEventStruct.BCC = x2.ReadByte();// - Контроль четности данных в пакете.
-                        MyEventStruct.CMDType = x2.ReadByte();// - Тип передаваемой команды;
-                        MyEventStruct.DevType = x2.ReadByte();// - Тип устройства;
-                        MyEventStruct.CMD = x2.ReadByte(); // - Код команды;
-                        MyEventStruct.Time = BitConverter.GetBytes(x2.ReadInt32());// - Данное поле может использоваться сервером для отправки данных реального времени (События в другой ветке);
-                        MyEventStruct.User = BitConverter.GetBytes(x2.ReadInt32());if((AMessage.Count - (Convert.ToInt32(x1.Position)))==4)
+                        Telegram.StartByte = BitConverter.GetBytes(Reader.ReadInt32());// - Заголовок начала телеграммы;
+                        Telegram.EncrType = BitConverter.GetBytes(Reader.ReadInt16());// - Тип шифрования;
+                        Telegram.NotUsed = BitConverter.GetBytes(Reader.ReadInt16());// - Ключ шифрования;
+                        Telegram.Signature = BitConverter.GetBytes(Reader.ReadInt32()); // - Цифровая подпись;
+                        Telegram.DestReal = BitConverter.GetBytes(Reader.ReadInt16());// - Назначение Real-Time;
+                        Telegram.TimeToLife = Reader.ReadByte();// - Время жизни данного телеграммы;
+                        Telegram.ProtVer = Reader.ReadByte();// - Версия протокола;
+                        Telegram.Length = BitConverter.GetBytes(Reader.ReadInt16());// - Длина телеграммы сообщения;
+                        Telegram.SRC = BitConverter.GetBytes(Reader.ReadInt32());// - Адрес источника телеграммы;
+                        Telegram.DST = BitConverter.GetBytes(Reader.ReadInt32());// - Адрес приемника телеграммы;
+                        Telegram.REF = BitConverter.GetBytes(Reader.ReadInt16());// - Адрес соединения.
+                        Telegram.BCC = Reader.ReadByte();// - Контроль четности данных в пакете.
+                        Telegram.CMDType = Reader.ReadByte();// - Тип передаваемой команды;
+                        Telegram.DevType = Reader.ReadByte();// - Тип устройства;
+                        Telegram.CMD = Reader.ReadByte(); // - Код команды;
+                        Telegram.Time = BitConverter.GetBytes(Reader.ReadInt32());// - Данное поле может использоваться сервером для отправки данных реального времени (События в другой ветке);
+                        Telegram.User = BitConverter.GetBytes(Reader.ReadInt32());
+                        if((AMessage.Count - (Convert.ToInt32(MessageStream.Position)))==4)
                         {
-                            MyEventStruct.TheEnd = BitConverter.GetBytes(x2.ReadInt32());// - Заголовок конца телеграммы;
+                            Telegram.TheEnd = BitConverter.GetBytes(Reader.ReadInt32());// - Заголовок конца телеграммы;
                             return;
                         }                                                  
-                        int LengthData = AMessage.Count - Convert.ToInt32((x1.Position)) - 4;// - Вычисляем длину полезной нагрузки сообщения
-                        MyEventStruct.Data = x2.ReadBytes(LengthData);// - Данные указанного типа команды;
-                        MyEventStruct.TheEnd = BitConverter.GetBytes(x2.ReadInt32());// - Заголовок конца телеграммы;
+                        int LengthData = AMessage.Count - Convert.ToInt32((MessageStream.Position)) - 4;// - Вычисляем длину полезной нагрузки сообщения
+                        Telegram.Data = Reader.ReadBytes(LengthData);// - Данные указанного типа команды;
+                        Telegram.TheEnd = BitConverter.GetBytes(Reader.ReadInt32());// - Заголовок конца телеграммы;
                     }
         }
 

@@ -17,7 +17,7 @@ namespace KeyGuardDrv
         private readonly TKeyGuardProtDrv FKeyGuardProtDrv;
         private readonly CancellationTokenSource FCancelTokenSource = new CancellationTokenSource();
 
-        public TCPServer(ref TKeyGuardProtDrv AKeyGuardProtDrv, KeyGuardLogBuff AKeyGuardLogBuff, string AIP, int APort)
+        public TCPServer(TKeyGuardProtDrv AKeyGuardProtDrv, KeyGuardLogBuff AKeyGuardLogBuff, string AIP, int APort)
         {
             FKeyGuardProtDrv = AKeyGuardProtDrv;            
             FKeyGuardLogBuff = AKeyGuardLogBuff;
@@ -73,7 +73,7 @@ namespace KeyGuardDrv
                         }
                         if (Client != null)
                         {
-                            Client.ReСreateClient();
+                            Client.RecreateClient();
                             ViNewClient.ReceiveTimeout = 1500;
                             Client.Client = ViNewClient;// Присоединяем клиента к существующему устройству.
                             Client.IsConnect = true;

@@ -90,7 +90,7 @@ namespace KeyGuardDrv
             FCancel = new CancellationTokenSource();
             Task.Factory.StartNew(() =>
             {
-                HandleDeivce(FCancel.Token);
+                HandleDevice(FCancel.Token);
             }, FCancel.Token);
         }
 
@@ -177,7 +177,7 @@ namespace KeyGuardDrv
             GC.Collect();
         }
         
-        public void ReСreateClient() //- Переподключение клиента;
+        public void RecreateClient() //- Переподключение клиента;
         {
             if (FCancel != null) FCancel.Cancel();
             FCancel = new CancellationTokenSource();
@@ -284,12 +284,12 @@ namespace KeyGuardDrv
 
         public void ResetSensorState() //- Сбрасывает состояние датчика вскрытия корпуса;
         {
-            var FData = new Byte[4];
-            FData[0] = 0x00;
-            FData[1] = 0x00;
-            FData[2] = 0x00;
-            FData[3] = 0x00;
-            FCommandList.Add(new TTelegram(IP, 8, SerialNumber, 0x81, 0x40, FData, Guid.Empty));
+            var Data = new Byte[4];
+            Data[0] = 0x00;
+            Data[1] = 0x00;
+            Data[2] = 0x00;
+            Data[3] = 0x00;
+            FCommandList.Add(new TTelegram(IP, 8, SerialNumber, KeyGuardThreads.CmdTypeWrite, 0x40, Data, Guid.Empty));
             PanelBreakStatus = 1;
 
         }
@@ -297,12 +297,12 @@ namespace KeyGuardDrv
         public void RequestListOfUnknownKeys() // - Запрос списка новых/неопознанных ключей;
         {
             if (RequestingUnknownKeys) return;
-            var FData = new Byte[4];
-            FData[0] = 0x00;
-            FData[1] = 0x00;
-            FData[2] = 0x00;
-            FData[3] = 0x00;
-            FCommandList.Add(new TTelegram(IP, 15, SerialNumber, 0x82, 0xF3, FData, Guid.Empty));
+            var Data = new Byte[4];
+            Data[0] = 0x00;
+            Data[1] = 0x00;
+            Data[2] = 0x00;
+            Data[3] = 0x00;
+            FCommandList.Add(new TTelegram(IP, 15, SerialNumber, KeyGuardThreads.CmdTypeRequest, KeyGuardThreads.CmdUnknownKeys, Data, Guid.Empty));
             RequestingUnknownKeys = true;
         }
         
@@ -316,8 +316,8 @@ namespace KeyGuardDrv
                 foreach (var key in KeyList)
                     if (key.TheKeyIsKnown)
                     {
-                        var fData = AuxiliaryFunction.INT2LE(key.NumberOfBase);
-                        FCommandList.Add(new TTelegram(IP, 15, SerialNumber, 0x82, 0xF0, fData, Guid.Empty));
+                        var Data = AuxiliaryFunction.INT2LE(key.NumberOfBase);
+                        FCommandList.Add(new TTelegram(IP, 15, SerialNumber, KeyGuardThreads.CmdTypeRequest, KeyGuardThreads.CmdKeyState, Data, Guid.Empty));
                     }
             }
             KeyStateActual = true;
@@ -328,7 +328,7 @@ namespace KeyGuardDrv
             if (KeyList.Count > 0)
             {
                 foreach (var key in KeyList)
-                    key.UpdatingStatus(5);
+                    key.UpdatingStatus(KeyGuardThreads.KeyStateTrouble);
                 RequestingUnknownKeys = false;
                 KeyStateActual = false;
             }
@@ -336,22 +336,22 @@ namespace KeyGuardDrv
 
         private TTelegram GetCMDByDevIP()
         {
-            TTelegram RESULT=null;
+            TTelegram Result=null;
             lock (FCommandList) // - Список общий для всех ключниц и потока обработки ответов
             {
             if ((InitCommandList.Count == 0) && (FCommandList.Count != 0))
             {
-                RESULT = FCommandList.FirstOrDefault(CMD => CMD.MessageSend == false && CMD.DevIP == IP);
+                Result = FCommandList.FirstOrDefault(CMD => CMD.MessageSend == false && CMD.DevIP == IP);
             }
             if (InitCommandList.Count != 0)
             {
-                RESULT = InitCommandList.FirstOrDefault(CMD => CMD.Item2.MessageSend == false)?.Item2;
+                Result = InitCommandList.FirstOrDefault(CMD => CMD.Item2.MessageSend == false)?.Item2;
             }
-            if (RESULT != null)
+            if (Result != null)
             {
-                if (RESULT.InitCMDGuid == Guid.Empty)
-                    FCommandList.Remove(RESULT);
-                return RESULT;
+                if (Result.InitCMDGuid == Guid.Empty)
+                    FCommandList.Remove(Result);
+                return Result;
             }
             }
             return null;
@@ -362,16 +362,16 @@ namespace KeyGuardDrv
             try
             {
                 var ViOut = GetCMDByDevIP();
-                NetworkStream arquivoStream = Client.GetStream();
+                NetworkStream stream = Client.GetStream();
 
                 if (ViOut == null)
                 {
-                    var fData = new Byte[4];
-                    ViOut = new TTelegram(IP, 0xE5, SerialNumber, 0xA2, 0x31, fData, Guid.Empty);
+                    var Data = new Byte[4];
+                    ViOut = new TTelegram(IP, 0xE5, SerialNumber, KeyGuardThreads.CmdTypePoll, KeyGuardThreads.CmdPoll, Data, Guid.Empty);
                 }
 
                 byte[] MessageSend = ViOut.ReadyTelegram.ToArray();
-                arquivoStream.Write(MessageSend, 0, MessageSend.Length);                
+                stream.Write(MessageSend, 0, MessageSend.Length);                
                 ViOut.MessageSend = true;
                 FKeyGuardLogBuff.AddMessage("DebugEvent", TLogConst.GetCurrentMethod(),
                                             "[Исходящее] " + BitConverter.ToString(ViOut.ReadyTelegram), WriteLogFlag);
@@ -384,7 +384,7 @@ namespace KeyGuardDrv
             Thread.Sleep(130);
         }
 
-        private void HandleDeivce(CancellationToken ACancellationToken) //- Состояние взаимодействия с клиентом
+        private void HandleDevice(CancellationToken ACancellationToken) //- Состояние взаимодействия с клиентом
         {
             if (ACancellationToken.IsCancellationRequested)
                 return;

@@ -50,26 +50,26 @@ namespace KeyGuardDrv
             RefNum = MsgNumber;
             if (RefMessageNumber.RefNumber >= 32700)
                 RefMessageNumber.RefNumber = 0;
-            var arr1 = Start;// - Заголовок начала телеграммы;
-            arr1 = arr1.Concat(EncryptorType).ToArray();// - Тип шифрования;
-            arr1 = arr1.Concat(EncryptorKey).ToArray();// - Ключ шифрования;
-            arr1 = arr1.Concat(DigitalSignature).ToArray();// - Цифровая подпись;
-            arr1 = arr1.Concat(DestinationReal).ToArray();// - Назначение Real-Time;
-            arr1 = arr1.Concat(TTL).ToArray();// - Время жизни данного телеграммы;
-            arr1 = arr1.Concat(ProtocolVersion).ToArray();// - Версия протокола;
-            arr1 = arr1.Concat(Length).ToArray();// - Длина телеграммы сообщения;
-            arr1 = arr1.Concat(ServerSN).ToArray();// - Серийный номер сервера;
-            arr1 = arr1.Concat(ClientSN).ToArray();// - Серийный номер клиента;
-            arr1 = arr1.Concat(MsgNumber).ToArray();// - Номер передачи, указывается устройством клиентом. Для ответной передачи значение тоже самое.
-            arr1 = arr1.Concat(TextCRC).ToArray();// - Контроль четности данных в пакете.
-            arr1 = arr1.Concat(Type).ToArray();// - Тип передаваемой команды;
-            arr1 = arr1.Concat(Prod).ToArray();// - Тип устройства;
-            arr1 = arr1.Concat(Cmd).ToArray();// - Код команды;
-            arr1 = arr1.Concat(Checksum).ToArray();// - Контрольная сумма.
-            arr1 = arr1.Concat(UserNumber).ToArray();// - Номер пользователя прибора;
-            arr1 = arr1.Concat(AData).ToArray();// - Данные указанного типа команды;
-            arr1 = arr1.Concat(End).ToArray();// - Заголовок конца телеграммы;
-            ReadyTelegram = arr1;
+            var TelegramBytes = Start;// - Заголовок начала телеграммы;
+            TelegramBytes = TelegramBytes.Concat(EncryptorType).ToArray();// - Тип шифрования;
+            TelegramBytes = TelegramBytes.Concat(EncryptorKey).ToArray();// - Ключ шифрования;
+            TelegramBytes = TelegramBytes.Concat(DigitalSignature).ToArray();// - Цифровая подпись;
+            TelegramBytes = TelegramBytes.Concat(DestinationReal).ToArray();// - Назначение Real-Time;
+            TelegramBytes = TelegramBytes.Concat(TTL).ToArray();// - Время жизни данного телеграммы;
+            TelegramBytes = TelegramBytes.Concat(ProtocolVersion).ToArray();// - Версия протокола;
+            TelegramBytes = TelegramBytes.Concat(Length).ToArray();// - Длина телеграммы сообщения;
+            TelegramBytes = TelegramBytes.Concat(ServerSN).ToArray();// - Серийный номер сервера;
+            TelegramBytes = TelegramBytes.Concat(ClientSN).ToArray();// - Серийный номер клиента;
+            TelegramBytes = TelegramBytes.Concat(MsgNumber).ToArray();// - Номер передачи, указывается устройством клиентом. Для ответной передачи значение тоже самое.
+            TelegramBytes = TelegramBytes.Concat(TextCRC).ToArray();// - Контроль четности данных в пакете.
+            TelegramBytes = TelegramBytes.Concat(Type).ToArray();// - Тип передаваемой команды;
+            TelegramBytes = TelegramBytes.Concat(Prod).ToArray();// - Тип устройства;
+            TelegramBytes = TelegramBytes.Concat(Cmd).ToArray();// - Код команды;
+            TelegramBytes = TelegramBytes.Concat(Checksum).ToArray();// - Контрольная сумма.
+            TelegramBytes = TelegramBytes.Concat(UserNumber).ToArray();// - Номер пользователя прибора;
+            TelegramBytes = TelegramBytes.Concat(AData).ToArray();// - Данные указанного типа команды;
+            TelegramBytes = TelegramBytes.Concat(End).ToArray();// - Заголовок конца телеграммы;
+            ReadyTelegram = TelegramBytes;
         }
     }
 }

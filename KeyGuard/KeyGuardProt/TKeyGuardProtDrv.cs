@@ -175,7 +175,6 @@ namespace KeyGuardProt
                     FKeyGuardLogBuff.AddMessage("WriteOnlyTXT", TLogConst.GetCurrentMethod(), string.Format("Устройство добавлено:\nSDN - {0}\nIP - {1}\nKeyCount - {2}\n", Convert.ToInt32(arrDev[0]), arrDev[1], (arrDev[3] as List<Tuple<int, int, int, string, string, string>>).Count), true);
                 }
 
-                FReserveList = new TClientList();
                 FReserveList = ClientList;
             }
             GC.Collect();
@@ -238,10 +237,11 @@ namespace KeyGuardProt
         /// Отправка резултата инициализации
         /// </summary>
         /// <param name="ASDN">сдн устр</param>
-        /// <param name="i">код резултата и процента</param>
-        public void ProgressAndResult(int ASDN, short i, bool NoData = false)
+        /// <param name="APercent">код резултата и процента</param>
+        /// <param name="ANoData">нет данных для записи</param>
+        public void ProgressAndResult(int ASDN, short APercent, bool ANoData = false)
         {
-            FEvents.InitProgressAndResult(ASDN, i, NoData);
+            FEvents.InitProgressAndResult(ASDN, APercent, ANoData);
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace KeyGuard.Tests.Protocol
         public void MessageParsesTheTelegramLayout()
         {
             var T = new TTelegram("127.0.0.2", 0x0F, new byte[] { 1, 2, 3, 4 }, 0x82, 0xF0, new byte[] { 9, 8, 7, 6, 5 }, Guid.Empty);
-            var M = new Message(T.ReadyTelegram.ToList(), "127.0.0.2").MyEventStruct;
+            var M = new Message(T.ReadyTelegram.ToList(), "127.0.0.2").Telegram;
             Assert.Equal(40 + 5 + 4, T.ReadyTelegram.Length);
             Assert.Equal(TTelegram.Start, M.StartByte);
             Assert.Equal(T.ReadyTelegram.Length - 8, BitConverter.ToUInt16(M.Length, 0));
@@ -23,7 +23,7 @@ namespace KeyGuard.Tests.Protocol
             Assert.Equal(new byte[] { 9, 8, 7, 6, 5 }, M.Data);
             Assert.Equal(TTelegram.End, M.TheEnd);
             // данные короче 4 байт дополняются нулями
-            Assert.Equal(new byte[4], new Message(new TTelegram("", 0xE5, null, 0xA2, 0x31, null, Guid.Empty).ReadyTelegram.ToList(), "").MyEventStruct.Data);
+            Assert.Equal(new byte[4], new Message(new TTelegram("", 0xE5, null, 0xA2, 0x31, null, Guid.Empty).ReadyTelegram.ToList(), "").Telegram.Data);
         }
 
         [Fact]
