@@ -41,7 +41,7 @@ namespace KeyGuardDrv
             Reload();
             var device = (OwnerClass.Core as IBCore).DeviceManager.GetDriverDevice(Port);
             if (device != null)
-                OnEvent((device as IBSubDevice).SDN, 41, DateTime.Now);
+                OnEvent(device.SDN, 41, DateTime.Now);
         }
 
         /// <summary>
@@ -59,7 +59,7 @@ namespace KeyGuardDrv
             FReloadTimer.AutoReset = false;
             if (OwnerClass != null)
                 Core = OwnerClass.Core as TelnoLio.Bastion.IKDv2.IBCore2;
-            FChangeManager = ((object)Core as TelnoLio.Bastion.IKDv2.IBCore2).ChangeManager;
+            FChangeManager = (Core as TelnoLio.Bastion.IKDv2.IBCore2).ChangeManager;
             FChangeManager.Subscribe(this);
 
             if (Core != null)
@@ -71,7 +71,7 @@ namespace KeyGuardDrv
                 FProtDrv = new TKeyGuardProtDrv(this, ProtocolKey);
                 if (FProtDrv == null)
                 {
-                    TLogCommonFunc.ErrorMes("Не найдена протокольная библиотека KeyGuardProt.dll. Попробуйте переустановить драйвер.");
+                    TLogCommonFunc.ErrorMes(TMessageConst.NoProt);
                     Environment.Exit(-1);
                 }
                 Reload();
@@ -102,7 +102,7 @@ namespace KeyGuardDrv
             if (device != null && FProtDrv != null)
             {
                 FAllKeys.Clear();
-                var mainChild = GetChildDeviceList(device, 43, 1);
+                var mainChild = GetChildDeviceList(device, TBastionDevTypes.tpGroup, 1);
                 if (mainChild.Count > 1)
                 {
                     var ip = ((mainChild[0] as IBSubDevice).SpecificParams as IBSpecificParams).ReadStr("IPServer", "");
@@ -117,7 +117,7 @@ namespace KeyGuardDrv
                             var controller = controllers[i] as IBSubDevice;
                             var keys = new List<Tuple<int, int, int, string, string, string>>();
 
-                            var readers = ((controller.Childs as IBUnknownList)[0] as IBSubDevice).Childs as IBUnknownList;
+                            var readers = (controller.Childs[0] as IBSubDevice).Childs;
                             for (var j = 0; j < readers.Count; j++)
                             {
                                 var reader = readers[j] as IBSubDevice;
@@ -128,14 +128,14 @@ namespace KeyGuardDrv
                                 FAllKeys.Add(new Tuple<int, int>(reader.SDN, controller.SDN));
                             }
 
-                            var contollerAllInfo = new object[4];
-                            contollerAllInfo[0] = controller.SDN;
-                            contollerAllInfo[1] = (controller.SpecificParams as IBSpecificParams).ReadStr("IPAddress", "");
+                            var controllerAllInfo = new object[4];
+                            controllerAllInfo[0] = controller.SDN;
+                            controllerAllInfo[1] = (controller.SpecificParams as IBSpecificParams).ReadStr("IPAddress", "");
                             bool writeLog;
                             bool.TryParse((controller.SpecificParams as IBSpecificParams).ReadStr("WriteLog", "false"), out writeLog);
-                            contollerAllInfo[2] = writeLog;
-                            contollerAllInfo[3] = keys;
-                            controllersInfo.Add(contollerAllInfo);
+                            controllerAllInfo[2] = writeLog;
+                            controllerAllInfo[3] = keys;
+                            controllersInfo.Add(controllerAllInfo);
                         }
 
                         if (controllersInfo.Count > 0)
@@ -151,7 +151,7 @@ namespace KeyGuardDrv
                         }
                     }
                     else
-                        TLogCommonFunc.ErrorMes("Не задан IP-адрес сервера. Драйвер останавливает свою работу.");
+                        TLogCommonFunc.ErrorMes(TMessageConst.NoIP);
                 }
             }
         }
@@ -193,12 +193,12 @@ namespace KeyGuardDrv
 
         public bool ReceiveNetString(string AStr, int AID)
         {
-            int newDevice;
-            if (!int.TryParse(AStr, out newDevice))
+            int sdn;
+            if (!int.TryParse(AStr, out sdn))
             {
                 TLogCommonFunc.ErrorMes("Некорректный SDN из формы инициализации");
-                (OwnerClass.Core as IBCore).NetManager.BroadcastMessage(newDevice + ";-1", 267, 5, false);
-                OnEvent(newDevice, 6, DateTime.Now);
+                (OwnerClass.Core as IBCore).NetManager.BroadcastMessage(sdn + ";-1", 267, 5, false);
+                OnEvent(sdn, 6, DateTime.Now);
                 return false;
             }
             switch (AID)
@@ -207,13 +207,13 @@ namespace KeyGuardDrv
                     {
                         if (FProtDrv != null)
                         {
-                            (OwnerClass.Core as IBCore).NetManager.BroadcastMessage(newDevice + ";-3", 267, 5, false);
-                            OnEvent(newDevice, 3, DateTime.Now);
-                            var users = GetFullDataFromChangeManager(newDevice);
-                            if (users == null || !FProtDrv.FullInit(newDevice, users))
+                            (OwnerClass.Core as IBCore).NetManager.BroadcastMessage(sdn + ";-3", 267, 5, false);
+                            OnEvent(sdn, 3, DateTime.Now);
+                            var users = GetFullDataFromChangeManager(sdn);
+                            if (users == null || !FProtDrv.FullInit(sdn, users))
                             {
-                                (OwnerClass.Core as IBCore).NetManager.BroadcastMessage(newDevice + ";-2", 267, 5, false);
-                                OnEvent(newDevice, 6, DateTime.Now);
+                                (OwnerClass.Core as IBCore).NetManager.BroadcastMessage(sdn + ";-2", 267, 5, false);
+                                OnEvent(sdn, 6, DateTime.Now);
                                 return false;
                             }
                         }
@@ -223,8 +223,8 @@ namespace KeyGuardDrv
                     {
                         if (FProtDrv != null)
                         {
-                            OnEvent(newDevice, 6, DateTime.Now);
-                            FProtDrv.StopInit(newDevice);
+                            OnEvent(sdn, 6, DateTime.Now);
+                            FProtDrv.StopInit(sdn);
                         }
                         break;
                     }
@@ -245,7 +245,7 @@ namespace KeyGuardDrv
             var device = (OwnerClass.Core as IBCore).DeviceManager.GetDriverDevice(Port);
             if (device != null)
             {
-                var mainChild = device.Childs as IBUnknownList;
+                var mainChild = device.Childs;
                 if (mainChild.Count > 1)
                 {
                     IBUnknownList controllers = (mainChild[1] as IBSubDevice).Childs;
@@ -253,7 +253,7 @@ namespace KeyGuardDrv
                     {
                         var controller = controllers[i] as IBSubDevice;
                         var keys =
-                            ((controller.Childs as IBUnknownList)[0] as IBSubDevice).Childs as IBUnknownList;
+                            (controller.Childs[0] as IBSubDevice).Childs;
                         for (var j = 0; j < keys.Count; j++)
                         {
                             FAskedForLicKeys++;
@@ -327,26 +327,26 @@ namespace KeyGuardDrv
             var result = new List<TUser>();
             try
             {
-                var controllersList = new List<int>();
+                var keysList = new List<int>();
                 var controller = (OwnerClass.Core as IBCore).DeviceManager.GetSubDeviceBySdn(ASDN);
-                if (controller != null && (controller.Childs as IBUnknownList).Count > 0)
+                if (controller != null && controller.Childs.Count > 0)
                 {
-                    var readers = ((controller.Childs as IBUnknownList)[0] as IBSubDevice).Childs as IBUnknownList;
+                    var readers = (controller.Childs[0] as IBSubDevice).Childs;
                     for (int i = 0; i < readers.Count; i++)
                     {
-                        controllersList.Add((readers[i] as IBSubDevice).SDN);
+                        keysList.Add((readers[i] as IBSubDevice).SDN);
                     }
                 }
 
                 var userDictionary = new Dictionary<int, List<int>>();
-                foreach (var cnts in controllersList)
+                foreach (var keySDN in keysList)
                 {
                     string timeBlockRequestStr = "<?xml version='1.0' encoding='windows-1251'?>" +
                                                  "<info_request source='acc_levels'>" +
                                                  "  <acc_level>" +
                                                  "    <time_blocks>" +
                                                  "      <devices>" +
-                                                 "        <device DIN='" + Port + "' SDN='" + cnts + "'/>" +
+                                                 "        <device DIN='" + Port + "' SDN='" + keySDN + "'/>" +
                                                  "      </devices>" +
                                                  "    </time_blocks>" +
                                                  "  </acc_level>" +
@@ -359,9 +359,9 @@ namespace KeyGuardDrv
                             if (accLevel.Attribute("id") != null)
                             {
                                 if (!userDictionary.ContainsKey(int.Parse(accLevel.Attribute("id").Value)))
-                                    userDictionary.Add(int.Parse(accLevel.Attribute("id").Value), new List<int> { cnts });
+                                    userDictionary.Add(int.Parse(accLevel.Attribute("id").Value), new List<int> { keySDN });
                                 else
-                                    userDictionary[int.Parse(accLevel.Attribute("id").Value)].Add(cnts);
+                                    userDictionary[int.Parse(accLevel.Attribute("id").Value)].Add(keySDN);
                             }
                         }
                     }
@@ -369,11 +369,11 @@ namespace KeyGuardDrv
                         return null;
                 }
 
-                foreach (var contrUsers in userDictionary)
+                foreach (var levelKeys in userDictionary)
                 {
                     string accLevelStr = "<?xml version='1.0' encoding='windows-1251'?>" +
                                          "<info_request source='cards'>" +
-                                         "  <acc_level id='" + contrUsers.Key + "'>" +
+                                         "  <acc_level id='" + levelKeys.Key + "'>" +
 
                                          "  </acc_level>" +
                                          "  <user_profiles DriverID='" + 267 + "' TypeID='1'/>" +
@@ -411,7 +411,7 @@ namespace KeyGuardDrv
                             //FC
                             var fcBytes = BitConverter.GetBytes(long.Parse(card.Attribute("FC").Value, System.Globalization.NumberStyles.AllowHexSpecifier));
 
-                            result.Add(new TUser(fullname, pinStr, fcBytes, contrUsers.Value));
+                            result.Add(new TUser(fullname, pinStr, fcBytes, levelKeys.Value));
                         }
                     }
                     else
@@ -432,9 +432,7 @@ namespace KeyGuardDrv
             {
                 if (Logs.Debug)
                     Logs.DebugEvent("CheckRequest ARequest=" + (ARequest ?? "null"));
-                var iBEventManager = (object)Core as TelnoLio.Bastion.IKDv2.IBCore2;
-                var iBPersonInfoManager = iBEventManager.PersonInfoManager;
-                var result = iBPersonInfoManager.GetPersonInfoEx(ARequest);
+                var result = (Core as TelnoLio.Bastion.IKDv2.IBCore2).PersonInfoManager.GetPersonInfoEx(ARequest);
                 if (Logs.Debug)
                     Logs.DebugEvent("CheckRequest ARequest=" + (ARequest ?? "null") + " Result=" + ResultForLog(result));
                 if ((result?.Root?.Attribute("status")?.Value ?? "0") != "1")
@@ -460,7 +458,7 @@ namespace KeyGuardDrv
             return copy.ToString();
         }
 
-        #region События ChangeManger-a
+        #region События ChangeManager-а
 
         public int DIN { get { return Port; } }
 
@@ -480,7 +478,7 @@ namespace KeyGuardDrv
                 }
 
                 //Получаем устройства, у которых были изменения
-                var changedControllers = new List<int>();
+                var changedDevices = new List<int>();
                 foreach (var change in xdoc.Root.Elements("change"))
                 {
                     foreach (var action in change.Elements("actions").Elements("action"))
@@ -490,7 +488,7 @@ namespace KeyGuardDrv
                             foreach (var paccl in action.Elements("paccls").Elements("paccl"))
                             {
                                 if (paccl.Attribute("SUBDEVICENO") != null)
-                                    changedControllers.Add(int.Parse(paccl.Attribute("SUBDEVICENO").Value));
+                                    changedDevices.Add(int.Parse(paccl.Attribute("SUBDEVICENO").Value));
                             }
                         }
                     }
@@ -549,15 +547,15 @@ namespace KeyGuardDrv
                         //Добавляем устройства нашего драйвера, входящие в изменённые уровни доступа
                         foreach (var device in timeBlockResult.Root.Elements("acc_level").Elements("time_blocks").Elements("time_block").Elements("devices").Elements("device"))
                         {
-                            changedControllers.Add(int.Parse(device.Attribute("sdn").Value));
+                            changedDevices.Add(int.Parse(device.Attribute("sdn").Value));
                         }
                     }
                 }
-                changedControllers = changedControllers.Distinct().ToList();
+                changedDevices = changedDevices.Distinct().ToList();
 
                 //Определяем контроллеры, которым нужна повторная инициализация
                 var needInitControllers = new List<int>();
-                foreach (var sdn in changedControllers)
+                foreach (var sdn in changedDevices)
                 {
                     var key = FAllKeys.FirstOrDefault(x => x.Item1 == sdn);
                     if (key != null)

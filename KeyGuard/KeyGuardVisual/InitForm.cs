@@ -29,7 +29,7 @@ namespace KeyGuardVisual
 
             if (ADrv != null)
             {
-                IBUnknownList DrvList = ADrv.Childs as IBUnknownList;
+                IBUnknownList DrvList = ADrv.Childs;
                 if (DrvList.Count > 1)
                 {
                     IBUnknownList PanelList = (DrvList[1] as Jaldevan.Bastion.Com.IBSubDevice).Childs;
@@ -83,8 +83,8 @@ namespace KeyGuardVisual
 
         void StartInit()
         {
-            int PanelIndex = ((dynamic)PanelComboBox.SelectedItem).Value;
-            FCore.NetManager.SendMessage(PanelIndex.ToString(), FDrv.Socket, 267, 3);
+            int PanelSDN = ((dynamic)PanelComboBox.SelectedItem).Value;
+            FCore.NetManager.SendMessage(PanelSDN.ToString(), FDrv.Socket, 267, 3);
             NoAnswerTimer.Interval = CONST.NoAnswerTimerInitInterval;
             SetVisual(true);
         }
@@ -92,8 +92,8 @@ namespace KeyGuardVisual
         void Stop()
         {
             SetVisual(false);
-            int PanelIndex = ((dynamic)PanelComboBox.SelectedItem).Value;
-            FCore.NetManager.SendMessage(PanelIndex.ToString(), FDrv.Socket, 267, 4);
+            int PanelSDN = ((dynamic)PanelComboBox.SelectedItem).Value;
+            FCore.NetManager.SendMessage(PanelSDN.ToString(), FDrv.Socket, 267, 4);
         }
 
         bool StopInit(bool ANoData = false)
@@ -113,7 +113,7 @@ namespace KeyGuardVisual
 
         public void SetProgress(string AStr)
         {
-            if (AStr.ToLower().Contains("true".ToLower()))
+            if (AStr.ToLower().Contains("true"))
             {
                 MessageBox.Show("Не найдены активные пропуска с уровнем доступа, содержащие в себе ключи инициализируемой ключницы.", "Инициализация", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 StopInit(true);

@@ -235,7 +235,7 @@ namespace TelnoLio.Drivers.BaseDrv
         {
             if (this.FDeviceManager != null)
             {
-                IBSubDevice tempDev = this.FDeviceManager.GetSubDeviceBySdn(aDevice) as IBSubDevice;
+                IBSubDevice tempDev = this.FDeviceManager.GetSubDeviceBySdn(aDevice);
                 if (tempDev != null)
                 {
                     var tempNet = this.FNetInstanceList.FirstOrDefault<IBNetDriver>(x => (x.Port == tempDev.DeviceNo) && (x.Socket == tempDev.Socket));

@@ -35,9 +35,9 @@ namespace TelnoLio.Drivers.BaseDrv
                 tempResult.Add(aChild);
             }
 
-            for (int j = 0; j <= (aChild.Childs as IBUnknownList).Count - 1; j++)
+            for (int j = 0; j <= aChild.Childs.Count - 1; j++)
             {
-                IBSubDevice tempChildDev = (aChild.Childs as IBUnknownList)[j] as IBSubDevice;
+                IBSubDevice tempChildDev = aChild.Childs[j] as IBSubDevice;
                 tempResult.AddRange(GetChildsRecursive(tempChildDev, aDevTypes));
             }
 

@@ -132,7 +132,7 @@ namespace TelnoLio.Drivers.BaseDrv
         {
             if(aLevel > 1)
             {
-                IBUnknownList tempUnk = (IBUnknownList)aDevice.Childs; 
+                IBUnknownList tempUnk = aDevice.Childs;
                 for(int i = 0; i< tempUnk.Count; i++)
                 {                    
                     this.RecurseFillChildList((IBSubDevice)tempUnk[i], aChildDevType, aLevel - 1, ref aResultList);
@@ -140,7 +140,7 @@ namespace TelnoLio.Drivers.BaseDrv
             }
             else
             {
-                IBUnknownList tempUnk = (IBUnknownList)aDevice.Childs; 
+                IBUnknownList tempUnk = aDevice.Childs;
                 for (int i = 0; i < tempUnk.Count; i++)
                 {
                     IBSubDevice tempItem = tempUnk[i] as IBSubDevice;
