@@ -90,7 +90,7 @@ namespace DriverConfig
 															}
 															else if (LNode.Attributes["ID"].Value == "ID")
 															{
-																AAddingList[I].DeviceNodeData.Params.Add(new TParam($"ID", LNode.InnerText, $"Уникальный идентификатор"));
+																AAddingList[I].DeviceNodeData.Params.Add(new TParam("ID", LNode.InnerText, "Уникальный идентификатор"));
 															}
 														}
 													}
@@ -153,7 +153,7 @@ namespace DriverConfig
 														}
 														else if (LNode1.Attributes["ID"].Value == "ID")
 														{
-															LDevice.Params.Add(new TParam($"ID", LNode1.InnerText, $"Уникальный идентификатор"));
+															LDevice.Params.Add(new TParam("ID", LNode1.InnerText, "Уникальный идентификатор"));
 														}
 													}
 												}
@@ -234,7 +234,7 @@ namespace DriverConfig
 											{
 												if (AChangingList[I].DeviceNodeData.GetParamByID("ID") == null)
 												{
-													AChangingList[I].DeviceNodeData.Params.Add(new TParam($"ID", LNode.InnerText, $"Уникальный идентификатор"));
+													AChangingList[I].DeviceNodeData.Params.Add(new TParam("ID", LNode.InnerText, "Уникальный идентификатор"));
 													AChangingList[I].DeviceNodeData.IsChanged = true;
 													LWasChanged = true;
 												}
@@ -244,23 +244,23 @@ namespace DriverConfig
 													AChangingList[I].DeviceNodeData.Parent.Remove(AChangingList[I].DeviceNodeData);
 													AChangingList[I].ParentDeviceNodeForIDs.Add(AChangingList[I].DeviceNodeData);
 												}
-												var LIntDevType = -1;
-												if (int.TryParse(AChangingList[I].GetAddr(), out LIntDevType))
+												var LAddr = -1;
+												if (int.TryParse(AChangingList[I].GetAddr(), out LAddr))
 												{
-													if (LIntDevType != -1 && LIntDevType != AChangingList[I].DeviceNodeData.Addr)
+													if (LAddr != -1 && LAddr != AChangingList[I].DeviceNodeData.Addr)
 													{
-														AChangingList[I].DeviceNodeData.Addr = LIntDevType;
-														AChangingList[I].DeviceNodeData.BSubDevice.Address = LIntDevType;
+														AChangingList[I].DeviceNodeData.Addr = LAddr;
+														AChangingList[I].DeviceNodeData.BSubDevice.Address = LAddr;
 													}
 												}
-												var LAddr = -1;
-												if (int.TryParse(AChangingList[I].GetDevType(), out LAddr))
+												var LDevType = -1;
+												if (int.TryParse(AChangingList[I].GetDevType(), out LDevType))
 												{
-													if (LAddr != -1 && LAddr != AChangingList[I].DeviceNodeData.DevType)
+													if (LDevType != -1 && LDevType != AChangingList[I].DeviceNodeData.DevType)
 													{
-														AChangingList[I].DeviceNodeData.DevType = LAddr;
-														AChangingList[I].DeviceNodeData.BSubDevice.DevType = LAddr;
-														AChangingList[I].DeviceNodeData.ParsedElement.IconIndex = LAddr;
+														AChangingList[I].DeviceNodeData.DevType = LDevType;
+														AChangingList[I].DeviceNodeData.BSubDevice.DevType = LDevType;
+														AChangingList[I].DeviceNodeData.ParsedElement.IconIndex = LDevType;
 													}
 												}
 												AChangingList[I].DeviceNodeData.IsChanged = true;
@@ -483,17 +483,17 @@ namespace DriverConfig
 			ref List<Tuple<int, TDeviceNodeData>> AGroupList,
 			ref List<Tuple<XElement, TDeviceNodeData>> AXMLNodeDevicesList)
 		{
-			var LFirst = false;
+			var LHasParams = false;
 			var LParamNode = new XElement("Params");
 			for (var i = 0; i < ADevice.Params.Count; i++)
 			{
 				if (ADevice.Params[i].ID != "DevType" && ADevice.Params[i].ID != "Address")
 				{
 					LParamNode.Add(new XElement("Param", new XAttribute("ID", ADevice.Params[i].ID), ADevice.Params[i].Value));
-					LFirst = true;
+					LHasParams = true;
 				}
 			}
-			if (LFirst)
+			if (LHasParams)
 				AXMLTree.Add(LParamNode);
 			if (ADevice.GroupedList.Count > 0)
 			{

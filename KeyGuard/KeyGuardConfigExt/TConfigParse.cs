@@ -3,6 +3,7 @@ using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using BastionCommonConst;
 using DriverConfig;
 
 namespace KeyGuardConfigExt
@@ -17,9 +18,9 @@ namespace KeyGuardConfigExt
 
                 XElement xelm = new XElement("Config");
 
-                XElement xeDevice = new XElement(new XElement("Node",
-                    new XAttribute("DevType", "43"),
-                    new XAttribute("Address", "1")));
+                XElement xeDevice = new XElement("Node",
+                    new XAttribute("DevType", TBastionDevTypes.tpGroup),
+                    new XAttribute("Address", "1"));
                 xelm.Add(xeDevice);
 
                 int code = 0;
@@ -28,20 +29,19 @@ namespace KeyGuardConfigExt
                 {
                     if (AInput.Substring(0, 9) != "\"Название")
                     {
-                        string s = "Неверный файл конфигурации!";
-                        return new Tuple<bool, string>(false, s);
+                        return new Tuple<bool, string>(false, "Неверный файл конфигурации!");
                     }
 
                     string[] lines = AInput.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
 
                     for (int i=1; i < lines.Length; i++)
                     {
-                        string[] names = lines[i].Split(';');
-                        string name = names[0].Replace("\"", "");
-                        if (names[1] != "")
+                        string[] columns = lines[i].Split(';');
+                        string name = columns[0].Replace("\"", "");
+                        if (columns[1] != "")
                         {
                             int parsedCode;
-                            if (int.TryParse(Regex.Replace(names[1].Replace("\"", ""), "[^\\d]+", ""), out parsedCode))
+                            if (int.TryParse(Regex.Replace(columns[1].Replace("\"", ""), "[^\\d]+", ""), out parsedCode))
                                 code = parsedCode;
                             else
                                 code++;
@@ -50,19 +50,19 @@ namespace KeyGuardConfigExt
                         {
                             code++;
                         }
-                        int address = int.Parse(names[2].Replace("\"", ""));
-                        string key_serial = names[3].Replace("\"", "");
+                        int address = int.Parse(columns[2].Replace("\"", ""));
+                        string keySerial = columns[3].Replace("\"", "");
 
-                        if (ToBytes(key_serial) == null)
+                        if (ToBytes(keySerial) == null)
                         {
                             throw new Exception();
                         }
 
                         string room = "[не указан]";
-                        if (names.Length > 4 && names[4] != "")
+                        if (columns.Length > 4 && columns[4] != "")
                         {
                             Regex rgx = new Regex("[^a-zA-Z0-9а-я-А-Я]");
-                            room = rgx.Replace(names[4], "");
+                            room = rgx.Replace(columns[4], "");
 
                             int digits = 0;
                             int letters = 0;
@@ -76,8 +76,7 @@ namespace KeyGuardConfigExt
 
                             if (digits > 5 || letters > 1)
                             {
-                                string s = "Неверный файл конфигурации!";
-                                return new Tuple<bool, string>(false, s);
+                                return new Tuple<bool, string>(false, "Неверный файл конфигурации!");
                             }
                         }
 
@@ -87,7 +86,7 @@ namespace KeyGuardConfigExt
                         xePars.Add(new XElement("Param", new XAttribute("ID", "Name"), name));
                         xePars.Add(new XElement("Param", new XAttribute("ID", "PlaceNubmer"), code));
                         xePars.Add(new XElement("Param", new XAttribute("ID", "KeyAddr"), address));
-                        xePars.Add(new XElement("Param", new XAttribute("ID", "KeyNumber"), key_serial));
+                        xePars.Add(new XElement("Param", new XAttribute("ID", "KeyNumber"), keySerial));
                         xePars.Add(new XElement("Param", new XAttribute("ID", "RoomName"), room));
 
                         xekey.Add(xePars);
@@ -102,8 +101,7 @@ namespace KeyGuardConfigExt
                 }
                 catch
                 {
-                    string s = "Неверный файл конфигурации!";
-                    return new Tuple<bool, string>(false, s);
+                    return new Tuple<bool, string>(false, "Неверный файл конфигурации!");
                 }
 
 
